@@ -1,0 +1,9 @@
+using System;
+
+namespace RestaurantPOS
+{
+    public interface IDialog
+    {
+        event Action<bool?> CloseRequested;
+    }
+}

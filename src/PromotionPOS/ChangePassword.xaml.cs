@@ -1,0 +1,115 @@
+using System;
+using System.Data.SQLite;
+using System.Security.Cryptography;
+using System.Text;
+using System.Windows;
+using System.Windows.Input;
+
+namespace RestaurantPOS
+{
+    public partial class ChangePassword : Window
+    {
+        public string userName { get; set; }
+        public ChangePassword(string _userName)
+        {
+            InitializeComponent();
+
+            userName = _userName;
+        }
+        private void UpdatePassword_Click(object sender, RoutedEventArgs e)
+        {
+            if (newPasswordBox.Password != confirmPasswordBox.Password)
+            {
+                POSMessageBoxOK.Show("New passwords don't match!");
+                return;
+            }
+
+            UpdatePassword();            
+
+            currentPasswordBox.Clear();
+            newPasswordBox.Clear();
+            confirmPasswordBox.Clear();
+            btnCancel.Content = "Close";
+        }
+
+        private void UpdatePassword()
+        {
+            string username = userName;
+            string currentPassword = currentPasswordBox.Password;
+
+            if (ValidateLogin(username, currentPassword))
+            {
+                string DbFile = MainWindow.DatabaseFile;
+
+                using (var conn = new SQLiteConnection($"Data Source={DbFile};Version=3;"))
+                {
+                    conn.Open();
+
+                    var cmd = new SQLiteCommand("UPDATE Users SET Password = @password WHERE Username = @username", conn);
+                    cmd.Parameters.AddWithValue("@password", HashPassword(newPasswordBox.Password));
+                    cmd.Parameters.AddWithValue("@username", username);
+
+                    cmd.ExecuteNonQuery();
+
+                    POSMessageBoxOK.Show("Password has been updated successfully.");
+                    this.Close();
+                }
+            }
+            else
+            {
+                POSMessageBoxOK.Show("Invalid username or password");
+                currentPasswordBox.Focus();
+            }
+        }
+        private bool ValidateLogin(string username, string password)
+        {
+            string DbFile = MainWindow.DatabaseFile;
+
+            using (var conn = new SQLiteConnection($"Data Source={DbFile};Version=3;"))
+            {
+                conn.Open();
+
+                var cmd = conn.CreateCommand();
+                cmd.CommandText = "SELECT IsActive FROM Users WHERE Username = @username AND Password = @password";
+                cmd.Parameters.AddWithValue("@username", username);
+                cmd.Parameters.AddWithValue("@password", HashPassword(password));
+
+                using (var reader = cmd.ExecuteReader())
+                {
+                    if (reader.Read())
+                        return true;
+                }
+            }
+            return false;
+        }
+        private string HashPassword(string password)
+        {
+            using (SHA256 sha = SHA256.Create())
+            {
+                byte[] bytes = sha.ComputeHash(Encoding.UTF8.GetBytes(password));
+                return Convert.ToBase64String(bytes);
+            }
+        }
+
+        private void Border_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (e.ChangedButton == MouseButton.Left)
+                this.DragMove();
+        }
+
+        private void PasswordBox_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Tab)
+            {
+                if (sender == currentPasswordBox)
+                    newPasswordBox.Focus();
+                else if (sender == newPasswordBox)
+                    confirmPasswordBox.Focus();
+                else
+                    btnUpdatePassword.Focus();
+
+                e.Handled = true;
+            }
+        }
+    }
+}

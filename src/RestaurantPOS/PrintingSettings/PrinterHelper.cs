@@ -1,0 +1,35 @@
+using System;
+using System.Printing;
+using System.Windows.Controls;
+namespace RestaurantPOS
+{
+  internal  class PrinterHelper
+    {
+
+        public static void PrintGridDirectly(Grid grid, string printerName)
+        {
+            try
+            {
+ 
+
+    
+                System.Windows.Controls.PrintDialog printDialog = new System.Windows.Controls.PrintDialog();
+                if (!string.IsNullOrEmpty(printerName))
+                {
+                    printDialog.PrintQueue = new PrintQueue(new PrintServer(), printerName); 
+
+                }
+
+                // Print the Grid
+                printDialog.PrintVisual(grid, "Invoice");
+            }
+            catch (Exception ex)
+            {
+               RestaurantPOS.POSMessageBoxOK.Show($"Printer '{printerName}' not found.\n{ex.Message}");
+            }
+        }
+
+
+
+    }
+}

@@ -1,0 +1,6 @@
+namespace RestaurantPOS.Services;
+
+public static class PosHardwareSettings
+{
+    public const string CashDrawerPrinterName = "";
+}
