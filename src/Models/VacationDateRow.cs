@@ -1,0 +1,6 @@
+namespace RestaurantPOS.Models;
+
+public class VacationDateRow
+{
+    public DateTime VacationDate { get; set; }
+}

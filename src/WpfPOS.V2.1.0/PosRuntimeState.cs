@@ -1,0 +1,8 @@
+using RestaurantPOS.ViewModels;
+
+namespace RestaurantPOS;
+
+public static class PosRuntimeState
+{
+    public static MainViewModel? MainViewModel { get; set; }
+}
