@@ -293,7 +293,7 @@ namespace RestaurantPOS
             var grid = CreateRestockGrid(restockList);
 
             //Send the message dirctly to the printer...
-            if (Properties.Settings.Default.ThermalPrinter2 != "Show Print Preview Dialog")
+            if (thermalPrinter != "Show Print Preview Dialog")
             {
                 // Directly print the grid
                 PrinterHelper.PrintGridDirectly(grid, thermalPrinter);

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Data.SQLite;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -6,7 +7,7 @@ using System.Globalization;
 
 namespace RestaurantPOS
 {
-    public partial class StaffDialog : Window
+    public partial class StaffDialog : Window, INotifyPropertyChanged
     {
 		#region ENGLISH/URDU SUPPORT
 		// ===> CONSTRUCTOR
@@ -27,12 +28,14 @@ namespace RestaurantPOS
 
         public string Email { get; set; }
         public string Role { get; set; }
+		public event PropertyChangedEventHandler PropertyChanged;
 
 		// ===> STAFF DIALOG (LOADED)
 		private void StaffDialog_Loaded(object sender, RoutedEventArgs e)
         {
             // Set the ComboBox items
             cmbRoles.ItemsSource = new string[] { RestaurantPOS.Resources.Strings.StrAdmin, RestaurantPOS.Resources.Strings.StrManager, RestaurantPOS.Resources.Strings.StrStaff }; // Same as roles in db
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(string.Empty)); // Show the values set after construction
 
             // The admin user keeps its username and role
             if (txtUsername.Text.ToLower() != "admin")

@@ -371,7 +371,7 @@ namespace RestaurantPOS
                 return;
             }
 
-            if (orderStatus == "Cancelled")
+            if (orderStatus == RestaurantPOS.Resources.Strings.StrCancelled)
             {
                 MainSnackbar.MessageQueue.Enqueue(RestaurantPOS.Resources.Strings.StrOrderIsAlreadyCancelled);
                 return;

@@ -62,7 +62,7 @@ namespace RestaurantPOS
                     cmd.Parameters.AddWithValue("@orderId", Id);
                     cmd.ExecuteNonQuery();
                 }
-                if (Status == "Incompleted")
+                if (Status == RestaurantPOS.Resources.Strings.StrIncomplete)
                 {
                     DestockItems();
                 }

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using MaterialDesignThemes.Wpf;
-using RestaurantPOS.Controllers;
 using RestaurantPOS.Resources;
 using RestaurantPOS.Converters;
 
@@ -323,7 +322,7 @@ namespace RestaurantPOS
                 if (!DineInItemsGrid.HasItems)
                     return;
 
-                ReceiptWindow receiptwindow = new ReceiptWindow(DineInID);
+                ReceiptWindow receiptwindow = new ReceiptWindow(DineInID, null);
                 receiptwindow.ItemChanged += (s, r) =>
                 {
                     TriggerInitializeDineInTable();

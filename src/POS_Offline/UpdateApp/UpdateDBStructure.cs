@@ -31,7 +31,7 @@ namespace RestaurantPOS
                     AddColumnIfMissing(conn, "Users", "StaffName", "TEXT");
                     AddColumnIfMissing(conn, "Users", "Role", "TEXT");
                     AddColumnIfMissing(conn, "Users", "Email", "TEXT");
-                    AddColumnIfMissing(conn, "Users", "IsActive", "INTEGER NOT NULL");
+                    AddColumnIfMissing(conn, "Users", "IsActive", "INTEGER NOT NULL DEFAULT 1");
 
                     AddColumnIfMissing(conn, "MenuItems", "Name", "TEXT");
                     AddColumnIfMissing(conn, "MenuItems", "Category", "TEXT");
@@ -57,7 +57,7 @@ namespace RestaurantPOS
                     AddColumnIfMissing(conn, "Orders", "PaymentMethod_En", "TEXT");
                     AddColumnIfMissing(conn, "Orders", "PaymentStatus", "TEXT");
                     AddColumnIfMissing(conn, "Orders", "CustomerDetails", "TEXT");
-                    AddColumnIfMissing(conn, "Orders", "IsCounted", "INTEGER");
+                    AddColumnIfMissing(conn, "Orders", "IsCounted", "INTEGER NOT NULL DEFAULT 1");
                     AddColumnIfMissing(conn, "Orders", "CreatedAt", "TEXT");
 
                     AddColumnIfMissing(conn, "OrderItems", "MenuItemName", "TEXT");
@@ -67,7 +67,7 @@ namespace RestaurantPOS
                     AddColumnIfMissing(conn, "OrderItems", "UnitDiscount", "REAL NOT NULL DEFAULT 0");
                     AddColumnIfMissing(conn, "OrderItems", "UnitTax", "REAL NOT NULL DEFAULT 0");
                     AddColumnIfMissing(conn, "OrderItems", "Note", "TEXT");
-                    AddColumnIfMissing(conn, "OrderItems", "IsCounted", "INTEGER NOT NULL DEFAULT 0");
+                    AddColumnIfMissing(conn, "OrderItems", "IsCounted", "INTEGER NOT NULL DEFAULT 1");
                     AddColumnIfMissing(conn, "OrderItems", "CreatedAt", "TEXT");
 
                     AddColumnIfMissing(conn, "Customers", "Name", "TEXT");
