@@ -1,0 +1,8 @@
+// Stands in for the MaterialDesignThemes package; not the real library.
+namespace MaterialDesignThemes.Wpf;
+
+public enum BaseTheme
+{
+    Light,
+    Dark,
+}

@@ -1,0 +1,29 @@
+// Stands in for the MaterialDesignThemes package; not the real library.
+using System.Windows;
+using System.Windows.Media;
+
+namespace MaterialDesignThemes.Wpf;
+
+/// <summary>Reads and replaces the theme brushes in the application's resources.</summary>
+public class PaletteHelper
+{
+    public Theme GetTheme() => new()
+    {
+        PrimaryMid = Read("PrimaryHueMidBrush"),
+        Paper = Read("MaterialDesignPaper"),
+        Body = Read("MaterialDesignBody"),
+        CardBackground = Read("MaterialDesignCardBackground"),
+    };
+
+    public void SetTheme(Theme theme)
+    {
+        Write("PrimaryHueMidBrush", theme.PrimaryMid);
+        Write("MaterialDesignPaper", theme.Paper);
+        Write("MaterialDesignBody", theme.Body);
+        Write("MaterialDesignCardBackground", theme.CardBackground);
+    }
+
+    private static Color Read(string key) => (Application.Current.TryFindResource(key) as SolidColorBrush)?.Color ?? Colors.Transparent;
+
+    private static void Write(string key, Color color) => Application.Current.Resources[key] = new SolidColorBrush(color);
+}
