@@ -69,8 +69,8 @@ public class CartesianChart : Control
         var min = Math.Min(0, all.DefaultIfEmpty(0).Min());
         var max = all.DefaultIfEmpty(1).Max();
         if (max <= min) max = min + 1;
-        var points = Math.Max(1, lines.Select(l => l.Values.Count).DefaultIfEmpty(0).Max());
         var xLabels = AxisX.FirstOrDefault()?.Labels;
+        var points = Math.Max(1, lines.Select(l => l.Values.Count).Append(xLabels?.Count ?? 0).Max());
         var yFormat = AxisY.FirstOrDefault()?.LabelFormatter ?? (v => v.ToString(CultureInfo.CurrentCulture));
 
         // Plot area: Y labels on the left, X labels and the legend below.

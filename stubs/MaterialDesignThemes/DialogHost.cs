@@ -87,8 +87,11 @@ public class DialogHost : ContentControl
         overlay.SetValue(VisibilityProperty, new TemplateBindingExtension(IsOpenProperty) { Converter = new BooleanToVisibilityConverter() });
         overlay.AppendChild(card);
 
+        var content = new FrameworkElementFactory(typeof(ContentPresenter));
+        content.SetValue(ContentPresenter.ContentProperty, new TemplateBindingExtension(ContentProperty));
+
         var root = new FrameworkElementFactory(typeof(Grid));
-        root.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
+        root.AppendChild(content);
         root.AppendChild(overlay);
         return new ControlTemplate(typeof(DialogHost)) { VisualTree = root };
     }

@@ -17,9 +17,10 @@ public class Snackbar : ContentControl
         Visibility = Visibility.Collapsed;
     }
 
-    public SnackbarMessageQueue? MessageQueue
+    // Set in XAML with {materialDesign:MessageQueue}.
+    public SnackbarMessageQueue MessageQueue
     {
-        get => (SnackbarMessageQueue?)GetValue(MessageQueueProperty);
+        get => (SnackbarMessageQueue)GetValue(MessageQueueProperty);
         set => SetValue(MessageQueueProperty, value);
     }
 
