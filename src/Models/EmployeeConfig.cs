@@ -12,7 +12,7 @@ public class EmployeeConfig
     public decimal WeeklyPay { get; set; }
     public DateTime StartDate { get; set; }
     public int WeeklyPayDay { get; set; }
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public DateTime? TerminationDate { get; set; }
 
     private static readonly string[] PayDayNames = { "일요일", "월요일", "화요일", "수요일", "목요일", "금요일", "토요일" };
