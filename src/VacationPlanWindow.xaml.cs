@@ -13,7 +13,7 @@ namespace RestaurantPOS;
 public partial class VacationPlanWindow : Window
 {
     private readonly EmployeeConfig _employee;
-    private DateTime? _originalDate;
+    private readonly DateTime? _originalDate;
     private readonly bool _futureOnly;
     private readonly bool _usedOnly;
     private readonly int? _maxSelectableDays;
@@ -102,17 +102,6 @@ public partial class VacationPlanWindow : Window
     /// </summary>
     private void CalendarDayButton_Loaded(object sender, RoutedEventArgs e)
     {
-        if (sender is CalendarDayButton dayButton)
-        {
-            // The calendar reuses its day buttons for another month: unmark, and mark again when the date changes.
-            dayButton.DataContextChanged -= CalendarDayButton_DataContextChanged;
-            dayButton.DataContextChanged += CalendarDayButton_DataContextChanged;
-            dayButton.ClearValue(BackgroundProperty);
-            dayButton.ClearValue(BorderBrushProperty);
-            dayButton.ClearValue(BorderThicknessProperty);
-            dayButton.ClearValue(ToolTipProperty);
-        }
-
         if (sender is not CalendarDayButton button || button.DataContext is not DateTime date)
             return;
 
@@ -125,9 +114,6 @@ public partial class VacationPlanWindow : Window
         button.BorderThickness = new Thickness(2);
         button.ToolTip = "다른 직원 휴가: " + string.Join(", ", others.Select(x => x.EmployeeName));
     }
-
-    private void CalendarDayButton_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
-        => CalendarDayButton_Loaded(sender, new RoutedEventArgs());
 
     private void Save_Click(object sender, RoutedEventArgs e)
     {
@@ -154,7 +140,6 @@ public partial class VacationPlanWindow : Window
                 SelectedVacationDate = date;
                 SelectedVacationDates = new[] { date };
                 SavedToDatabase = true;
-                _originalDate = date;
                 MessageBox.Show($"{date:yyyy-MM-dd}\n휴가 날짜가 수정되었습니다.", "휴가 수정 완료", MessageBoxButton.OK, MessageBoxImage.Information);
                 _savedThisSession.Clear();
                 _savedThisSession.Add(date);
