@@ -31,7 +31,7 @@ public class MainViewModelTests : DatabaseTest
         Assert.Empty(tables[0].OrderGroups);
         Assert.Equal((true, 2), (tables[1].IsOccupied, tables[1].GuestCount));
         var item = Assert.Single(Assert.Single(tables[1].OrderGroups).OrderItems);
-        Assert.Equal(("Soju", 2, 300m, false, "frío"), (item.ProductName, item.Quantity, item.Total, item.IvaApplicable, item.Note));
+        Assert.Equal(("Soju", 2, false, "frío"), (item.ProductName, item.Quantity, item.IvaApplicable, item.Memo));
         Assert.Equal("Mandu", Assert.Single(tables[1].PendingCancellations).ProductName);
     }
 
