@@ -326,5 +326,20 @@ namespace RestaurantPOS
             menu.IvaApplicable = selected.IvaApplicable;
             menu.PrinterTarget = selected.PrinterTarget;
         }
+
+        private void SaveMenu_Click(object sender, RoutedEventArgs e)
+        {
+            CategoryGrid.CommitEdit(DataGridEditingUnit.Row, true);
+            MenuGrid.CommitEdit(DataGridEditingUnit.Row, true);
+            try
+            {
+                DatabaseService.SaveMenu(MenuCategories, MenuItems);
+                MessageBox.Show("메뉴가 저장되었습니다. 관리자 창을 닫으면 메인 화면에 적용됩니다.", "저장");
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("메뉴를 저장하지 못했습니다.\n\n" + ex.Message, "메뉴관리 저장 오류", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
+        }
     }
 }

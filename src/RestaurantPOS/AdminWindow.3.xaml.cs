@@ -7,7 +7,6 @@ using Microsoft.Win32;
 
 using RestaurantPOS.Models;
 using RestaurantPOS.Services;
-using RestaurantPOS.Utilities;
 
 using System.Text.Json;
 using System.Windows.Documents;

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Printing;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using Brushes = System.Windows.Media.Brushes;
 using MessageBox = System.Windows.MessageBox;
@@ -263,5 +264,29 @@ public partial class AdminWindow : Window
             if (!string.IsNullOrWhiteSpace(printer.LocationName) && !PrinterTargets.Contains(printer.LocationName))
                 PrinterTargets.Add(printer.LocationName);
         }
+    }
+
+    private void SaveReceipt_Click(object sender, RoutedEventArgs e)
+    {
+        RestaurantPOS.Services.DatabaseService.SaveReceiptSettings(new ReceiptSettings
+        {
+            BusinessName = ReceiptBusinessBox.Text.Trim(),
+            Address = ReceiptAddressBox.Text.Trim(),
+            Phone = ReceiptPhoneBox.Text.Trim(),
+            TaxId = ReceiptTaxIdBox.Text.Trim(),
+            FooterText = ReceiptFooterBox.Text.Trim(),
+            FacturaInfo = ReceiptFacturaInfoBox.Text.Trim()
+        });
+        foreach (var (key, slider) in new[]
+        {
+            ("ReceiptBusinessFont", ReceiptBusinessFontSlider), ("ReceiptAddressFont", ReceiptAddressFontSlider),
+            ("ReceiptPhoneFont", ReceiptPhoneFontSlider), ("ReceiptTaxFont", ReceiptTaxFontSlider),
+            ("ReceiptSaleInfoFont", ReceiptSaleInfoFontSlider), ("ReceiptItemFont", ReceiptItemFontSlider),
+            ("ReceiptTotalFont", ReceiptTotalFontSlider), ("ReceiptFooterFont", ReceiptFooterFontSlider)
+        })
+            RestaurantPOS.Services.DatabaseService.SetSetting(key, slider.Value.ToString(CultureInfo.InvariantCulture));
+        RestaurantPOS.Services.DatabaseService.SetSetting("ReceiptShowIva", ReceiptShowIvaCheck.IsChecked == true ? "1" : "0");
+        RestaurantPOS.Services.DatabaseService.SetSetting("ReceiptShowUnitPrice", ReceiptShowUnitPriceCheck.IsChecked == true ? "1" : "0");
+        MessageBox.Show("영수증 설정이 저장되었습니다.", "저장");
     }
 }
