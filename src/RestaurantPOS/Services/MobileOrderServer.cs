@@ -5,7 +5,8 @@ using System.Net.Sockets;
 namespace RestaurantPOS.Services;
 
 // Stands in for the mobile-order server (staff phones ordering over the LAN on port 8787), which this program does not
-// contain: nothing starts it, so it reports that it is not running. The LAN address is this machine's own.
+// contain: nothing starts it, so it reports that it is not running. The LAN address is this machine's own, taken from
+// an adapter with a gateway first (virtual adapters have none).
 public static class MobileOrderServer
 {
     public static bool IsRunning => false;
@@ -15,7 +16,9 @@ public static class MobileOrderServer
     public static string CurrentLanIp =>
         NetworkInterface.GetAllNetworkInterfaces()
             .Where(x => x.OperationalStatus == OperationalStatus.Up && x.NetworkInterfaceType != NetworkInterfaceType.Loopback)
-            .SelectMany(x => x.GetIPProperties().UnicastAddresses)
+            .Select(x => x.GetIPProperties())
+            .OrderByDescending(x => x.GatewayAddresses.Count > 0)
+            .SelectMany(x => x.UnicastAddresses)
             .Select(x => x.Address)
             .FirstOrDefault(x => x.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(x))?
             .ToString() ?? "localhost";
