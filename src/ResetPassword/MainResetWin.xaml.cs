@@ -51,7 +51,7 @@ namespace RestaurantPOS.ResetPassword
             btnSendCode.IsEnabled = false;
             try
             {
-                string email = GetEmail(username);
+                string? email = GetEmail(username);
                 if (string.IsNullOrWhiteSpace(email))
                 {
                     txtStatus.Text = Strings.StrNoDataExistsForGivenUsername_;
