@@ -552,6 +552,7 @@ namespace RestaurantPOS
             {
                 ResetOrder();
                 MainSnackbar.MessageQueue.Enqueue(Strings.MsgOrderHasBeenCancelled);
+                ItemChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
