@@ -63,7 +63,7 @@ namespace RestaurantPOS
                     connection.Open();
 
                     var command = connection.CreateCommand();
-                    command.CommandText = "SELECT Role FROM Users WHERE Username = @username AND Password = @password";
+                    command.CommandText = "SELECT Role FROM Users WHERE Username = @username AND Password = @password AND IsActive = 1";
                     command.Parameters.AddWithValue("@username", username);
                     command.Parameters.AddWithValue("@password", HashPassword(password));
 

@@ -128,6 +128,7 @@ namespace RestaurantPOS
                 tablesControl.RefreshItems();
             };
             payLaterControl.GoToPOSRequested += OnGoToPOSRequested;
+            payLaterControl.UpdateTablesControl += tablesControl.RefreshItems;
 
             pos.ItemChanged += (s, r) =>
             {

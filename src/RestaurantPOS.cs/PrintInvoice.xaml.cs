@@ -58,7 +58,7 @@ namespace RestaurantPOS
             txtOrderNumber.Text = invoice.OrderNumber.ToString("D4");
             txtOrderType.Text = invoice.OrderType;
             txtFooter.Text = Properties.Settings.Default.InvoiceFooter;
-            txtUser.Text = RestaurantPOS.Resources.Strings.StrUser + ": " + "";
+            txtUser.Text = RestaurantPOS.Resources.Strings.StrUser + ": " + HeaderBarControl.CurrentUser;
             txtCustomer.Text = RestaurantPOS.Resources.Strings.StrName + ": " + invoice.CustomerDetails;
             if (invoice.DiscountRate > 0)
                 lblInvDiscount.Text = string.Format("{0} : {1}%", RestaurantPOS.Resources.Strings.StrDiscount, invoice.DiscountRate);

@@ -2,6 +2,7 @@ using RestaurantPOS.Licensing;
 using RestaurantPOS.Services;
 using System.Windows;
 using Microsoft.Win32;
+using System.Globalization;
 
 namespace RestaurantPOS;
 
@@ -9,6 +10,12 @@ public partial class App : Application
 {
     protected override void OnStartup(StartupEventArgs e)
     {
+        string language = RestaurantPOS.Properties.Settings.Default.Language;
+        CultureHelper.SetCulture(language);
+        CultureInfo.CurrentUICulture = new CultureInfo(language);
+        POSTheme.ApplyColor(RestaurantPOS.Properties.Settings.Default.Color);
+        POSTheme.ThemeBase();
+
         if (!VerifyInstalledMachine())
         {
             MessageBox.Show("Esta copia de GP-PosPRO no fue instalada correctamente en este equipo.\n\nEjecute GP-PosPRO-Setup.exe para instalar el programa.", "GP-PosPRO", MessageBoxButton.OK, MessageBoxImage.Error);

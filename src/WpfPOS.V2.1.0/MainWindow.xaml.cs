@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Windows;
+using System.Windows.Controls;
+using RestaurantPOS.Services;
+using RestaurantPOS.ViewModels;
 
 namespace RestaurantPOS
 {
@@ -16,6 +19,76 @@ namespace RestaurantPOS
         public static bool PrintRestaurantReceipt = Properties.Settings.Default.PrintRestaurantReceipt;
         public static bool RePrintRestaurantReceipt;
         public static string NewDatabase = "";
+
+        private readonly MainViewModel viewModel;
+
+        public MainWindow()
+        {
+            InitializeComponent();
+            viewModel = new MainViewModel();
+            PosRuntimeState.MainViewModel = viewModel;
+            ShowLoginView();
+        }
+
+        public void ShowLoginView()
+        {
+            MainContent.Content = new LoginView(this);
+        }
+
+        public void OnLoginSuccess(string user, string role)
+        {
+            if (Properties.Settings.Default.UserInterface == "dubai")
+                MainContent.Content = new MainControlTop(this, user, role);
+            else
+                MainContent.Content = new MainControl(this, user, role);
+        }
+
+        // ===> The back office: admin login, then the admin window or the opening and closing of the business day
+        private void AdminButton_Click(object sender, RoutedEventArgs e)
+        {
+            AdminLoginWindow login = new AdminLoginWindow { Owner = this };
+            if (login.ShowDialog() != true) return;
+
+            if (login.SelectedAction == "ADMIN")
+            {
+                new AdminWindow { Owner = this }.ShowDialog();
+                viewModel.LoadTables();
+            }
+            else if (login.SelectedAction == "OPEN")
+            {
+                decimal? openingCash = AskAmount("영업 개시 - 시재금");
+                if (openingCash.HasValue)
+                    DatabaseService.OpenBusinessSession(openingCash.Value, login.SelectedAdminId);
+            }
+            else if (login.SelectedAction == "CLOSE")
+            {
+                decimal? actualCash = AskAmount("영업 마감 - 실제 현금");
+                if (!actualCash.HasValue) return;
+                var session = DatabaseService.CloseBusinessSession(actualCash.Value, login.SelectedAdminId);
+                MessageBox.Show($"예상 현금: {session.ExpectedCash:N2}\n실제 현금: {session.ActualCash:N2}\n차액: {session.Difference:N2}", "영업 마감");
+            }
+        }
+
+        private decimal? AskAmount(string title)
+        {
+            TextBox input = new TextBox { Margin = new Thickness(0, 8, 0, 8) };
+            Button ok = new Button { Content = "OK", IsDefault = true, Width = 80, HorizontalAlignment = HorizontalAlignment.Right };
+            Window dialog = new Window
+            {
+                Title = title,
+                Owner = this,
+                SizeToContent = SizeToContent.WidthAndHeight,
+                ResizeMode = ResizeMode.NoResize,
+                WindowStartupLocation = WindowStartupLocation.CenterOwner,
+                Content = new StackPanel { Margin = new Thickness(16), MinWidth = 280, Children = { new TextBlock { Text = title }, input, ok } }
+            };
+            ok.Click += (s, e) => dialog.DialogResult = true;
+            dialog.Loaded += (s, e) => input.Focus();
+            if (dialog.ShowDialog() != true) return null;
+            if (decimal.TryParse(input.Text, out decimal amount) && amount >= 0) return amount;
+            MessageBox.Show(input.Text, title);
+            return null;
+        }
 
         // ===> Settings.db, or a new database under the user's application data when it is unset or gone
         private static string OpenDatabaseFile()
