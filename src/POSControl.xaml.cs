@@ -159,6 +159,7 @@ namespace RestaurantPOS
             decimal amount = orderItems.Sum(i => i.UnitPrice * i.Quantity);
             txtDiscount.Text = amount > 0 ? Math.Round(order.TotalDiscount * 100 / amount, 2).ToString("0.##", CultureInfo.InvariantCulture) : "0";
             txtTip.Text = order.Tip.ToString("0.##", CultureInfo.InvariantCulture);
+            LoadMenuItems(); // Pay Later has put the items back in stock
             RefreshOrderList();
         }
 
