@@ -44,7 +44,7 @@ namespace RestaurantPOS
 
             }
             Settings.Default.Save();
-            if (selectedColor == "Gray") _paletteHelper.SetTheme(theme); // the other colours are set by ApplyPrimaryColor; this theme was read before
+            _paletteHelper.SetTheme(theme);
     }
 
     private static void ApplyPrimaryColor(string colorName)
