@@ -28,6 +28,8 @@ public class CartesianChart : Control
 
     public CartesianChart()
     {
+        // Drawn left to right: inside a right-to-left screen the mirrored text would read backwards.
+        FlowDirection = FlowDirection.LeftToRight;
         AxisX.CollectionChanged += OnAxesChanged;
         AxisY.CollectionChanged += OnAxesChanged;
     }

@@ -20,6 +20,4 @@ public static class ColorZoneAssist
     public static void SetBackground(DependencyObject element, Brush? value) => element.SetValue(BackgroundProperty, value);
     public static Brush? GetForeground(DependencyObject element) => (Brush?)element.GetValue(ForegroundProperty);
     public static void SetForeground(DependencyObject element, Brush? value) => element.SetValue(ForegroundProperty, value);
-    public static ColorZoneMode GetMode(DependencyObject element) => (ColorZoneMode)element.GetValue(ModeProperty);
-    public static void SetMode(DependencyObject element, ColorZoneMode value) => element.SetValue(ModeProperty, value);
 }

@@ -3,6 +3,5 @@ namespace MaterialDesignThemes.Wpf;
 
 public enum ColorZoneMode
 {
-    Standard,
     Custom,
 }

@@ -7,7 +7,10 @@ namespace MaterialDesignThemes.Wpf;
 /// <summary>Reads and replaces the theme brushes in the application's resources.</summary>
 public class PaletteHelper
 {
-    public Theme GetTheme() => new()
+    // Like the real library, every GetTheme returns the one theme last set, so changes made through it add up.
+    private static Theme? _theme;
+
+    public Theme GetTheme() => _theme ??= new()
     {
         PrimaryMid = Read("PrimaryHueMidBrush"),
         Paper = Read("MaterialDesignPaper"),
@@ -17,6 +20,7 @@ public class PaletteHelper
 
     public void SetTheme(Theme theme)
     {
+        _theme = theme;
         Write("PrimaryHueMidBrush", theme.PrimaryMid);
         Write("MaterialDesignPaper", theme.Paper);
         Write("MaterialDesignBody", theme.Body);
