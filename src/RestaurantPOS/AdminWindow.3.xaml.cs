@@ -214,12 +214,12 @@ namespace RestaurantPOS
                 Owner = this
             };
 
-            if (win.ShowDialog() != true || !win.SelectedVacationDate.HasValue)
+            win.ShowDialog();
+            if (!win.SavedToDatabase)
                 return;
 
             try
             {
-                DatabaseService.UpdateVacationDate(employee.Id, oldDate, win.SelectedVacationDate.Value);
                 RefreshVacationEmployeeRows();
                 VacationEmployeeGrid.SelectedItem = VacationEmployeeRows.FirstOrDefault(x => x.EmployeeId == employee.Id);
                 RefreshSelectedVacationDetail();
