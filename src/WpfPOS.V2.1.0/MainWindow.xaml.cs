@@ -86,7 +86,7 @@ namespace RestaurantPOS
             dialog.Loaded += (s, e) => input.Focus();
             if (dialog.ShowDialog() != true) return null;
             if (decimal.TryParse(input.Text, out decimal amount) && amount >= 0) return amount;
-            MessageBox.Show(input.Text, title);
+            MessageBox.Show("금액이 올바르지 않습니다: " + input.Text, title);
             return null;
         }
 
