@@ -155,9 +155,7 @@ namespace RestaurantPOS
             txtTableNo.Text = order.TableNumber > 0 ? order.TableNumber.ToString() : "";
             txtGuests.Text = order.TotalCustomers > 0 ? order.TotalCustomers.ToString() : "";
             txtCustomer.Text = CustomerDetails;
-            // Pay Later does not fill DiscountRate; get it back from the discount amount
-            decimal amount = orderItems.Sum(i => i.UnitPrice * i.Quantity);
-            txtDiscount.Text = amount > 0 ? Math.Round(order.TotalDiscount * 100 / amount, 2).ToString("0.##", CultureInfo.InvariantCulture) : "0";
+            txtDiscount.Text = order.DiscountRate.ToString("0.##", CultureInfo.InvariantCulture);
             txtTip.Text = order.Tip.ToString("0.##", CultureInfo.InvariantCulture);
             LoadMenuItems(); // Pay Later has put the items back in stock
             RefreshOrderList();
@@ -238,8 +236,6 @@ namespace RestaurantPOS
 
         private void RefreshOrderList()
         {
-            foreach (var item in orderItems)
-                item.Price = item.UnitPrice * item.Quantity;
             OrderGrid.ItemsSource = null;
             OrderGrid.ItemsSource = orderItems;
             UpdateTotals();
@@ -314,13 +310,8 @@ namespace RestaurantPOS
                 string paymentType = "Pay Now";
                 if (orderType != Takeout)
                 {
-                    txtMessage.Text = orderType == DineIn ? Strings.MsgPrintInvoiceAndReleaseTable : $"{Strings.StrDeliveryTo} {txtCustomer.Text}";
-                    if (CultureInfo.CurrentUICulture.TextInfo.IsRightToLeft)
-                        txtMessage.FlowDirection = FlowDirection.RightToLeft;
-                    btnDialogYes.Content = Strings.StrPayAndPrintReceipt;
-                    btnDialogPayLater.Visibility = Visibility.Visible;
-                    btnDialogNo.Content = Strings.BtnCancel;
-                    var choice = await DialogHostEx.ShowDialog(MainDialogHost, null) as string;
+                    string choice = await Ask(orderType == DineIn ? Strings.MsgPrintInvoiceAndReleaseTable : $"{Strings.StrDeliveryTo} {txtCustomer.Text}",
+                                              Strings.StrPayAndPrintReceipt, Strings.BtnCancel, true);
                     if (choice == "Pay Later")
                         paymentType = "Pay Later";
                     else if (choice != "Yes")
@@ -559,13 +550,19 @@ namespace RestaurantPOS
 
         private async System.Threading.Tasks.Task<bool> Confirm(string message)
         {
+            return await Ask(message, Strings.BtnYes, Strings.BtnNo, false) == "Yes";
+        }
+
+        // The dialog's answer is the Tag of the button pressed: "Yes", "Pay Later" or "No"
+        private async System.Threading.Tasks.Task<string> Ask(string message, string yes, string no, bool offerPayLater)
+        {
             txtMessage.Text = message;
             if (CultureInfo.CurrentUICulture.TextInfo.IsRightToLeft)
                 txtMessage.FlowDirection = FlowDirection.RightToLeft;
-            btnDialogYes.Content = Strings.BtnYes;
-            btnDialogPayLater.Visibility = Visibility.Collapsed;
-            btnDialogNo.Content = Strings.BtnNo;
-            return await DialogHostEx.ShowDialog(MainDialogHost, null) as string == "Yes";
+            btnDialogYes.Content = yes;
+            btnDialogPayLater.Visibility = offerPayLater ? Visibility.Visible : Visibility.Collapsed;
+            btnDialogNo.Content = no;
+            return await DialogHostEx.ShowDialog(MainDialogHost, null) as string;
         }
 
         private void DialogButton_Click(object sender, RoutedEventArgs e)

@@ -158,7 +158,7 @@ namespace RestaurantPOS
             }
         }
 
-        private bool ValidateLogin(string username, string password)
+        internal static bool ValidateLogin(string username, string password)
         {
             string dbPath = MainWindow.DatabaseFile;
             using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + dbPath + ";Version=3;"))
@@ -181,7 +181,7 @@ namespace RestaurantPOS
             return false;
         }
 
-        private string HashPassword(string password)
+        private static string HashPassword(string password)
         {
             using (var sha256 = SHA256.Create())
             {

@@ -148,6 +148,7 @@ namespace RestaurantPOS
                                 Status = reader["Status"].ToString(),
                                 TotalAmount = Convert.ToDecimal(reader["NetValue"]) + Convert.ToDecimal(reader["TotalTax"]),
                                 Tax = Convert.ToDecimal(reader["TotalTax"]),
+                                DiscountRate = Convert.ToDecimal(reader["DiscountRate"]),
                                 TotalDiscount = Convert.ToDecimal(reader["TotalDiscount"]),
                                 Tip = Convert.ToDecimal(reader["Tip"]),
                                 PaymentMethod = reader["PaymentMethod"].ToString(),

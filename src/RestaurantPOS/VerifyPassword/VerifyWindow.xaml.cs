@@ -1,7 +1,4 @@
 using System;
-using System.Data.SQLite;
-using System.Security.Cryptography;
-using System.Text;
 using System.Windows;
 
 namespace RestaurantPOS.VerifyPassword
@@ -28,7 +25,7 @@ namespace RestaurantPOS.VerifyPassword
         {
             try
             {
-                if (ValidatePassword(username, passwordBox.Password))
+                if (EmployeeProfile.ValidateLogin(username, passwordBox.Password))
                 {
                     DialogResult = true;
                     return;
@@ -40,33 +37,6 @@ namespace RestaurantPOS.VerifyPassword
             catch (Exception ex)
             {
                 POSMessageBoxOK.Show(ex.Message);
-            }
-        }
-
-        private bool ValidatePassword(string username, string password)
-        {
-            using (SQLiteConnection conn = new SQLiteConnection($"Data Source={MainWindow.DatabaseFile};Version=3;"))
-            {
-                conn.Open();
-
-                SQLiteCommand command = conn.CreateCommand();
-                command.CommandText = "SELECT Role FROM Users WHERE Username = @username AND Password = @password";
-                command.Parameters.AddWithValue("@username", username);
-                command.Parameters.AddWithValue("@password", HashPassword(password));
-
-                using (SQLiteDataReader reader = command.ExecuteReader())
-                {
-                    return reader.Read();
-                }
-            }
-        }
-
-        private string HashPassword(string password)
-        {
-            using (SHA256 sha256 = SHA256.Create())
-            {
-                byte[] bytes = sha256.ComputeHash(Encoding.UTF8.GetBytes(password));
-                return Convert.ToBase64String(bytes);
             }
         }
     }
