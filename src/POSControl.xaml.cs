@@ -357,6 +357,7 @@ namespace RestaurantPOS
             if (transferredOrderId == 0)
                 InvoiceNo = $"{DateTime.Now:yyyyMMdd-HHmmss}-{OrderNo:D4}";
 
+            long orderId;
             using (var connection = new SQLiteConnection($"Data Source={MainWindow.DatabaseFile};Version=3;"))
             {
                 connection.Open();
@@ -407,7 +408,7 @@ namespace RestaurantPOS
                         command.Parameters.AddWithValue("@paymentStatus", paymentStatus);
                         command.Parameters.AddWithValue("@customerDetails", txtCustomer.Text);
                         command.Parameters.AddWithValue("@createdAt", createdAt);
-                        long orderId = Convert.ToInt64(command.ExecuteScalar());
+                        orderId = Convert.ToInt64(command.ExecuteScalar());
 
                         foreach (var item in orderItems)
                         {
@@ -437,6 +438,8 @@ namespace RestaurantPOS
                     }
                 }
             }
+            if (paymentStatus == Strings.StrPaid)
+                HelperClass.RecordPayment((int)orderId);
             return createdAt;
         }
 

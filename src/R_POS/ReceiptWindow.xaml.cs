@@ -218,6 +218,7 @@ namespace RestaurantPOS
                 command.Parameters.AddWithValue("@id", InvoiceId);
                 command.ExecuteNonQuery();
             }
+            HelperClass.RecordPayment(InvoiceId);
         }
         #endregion
 

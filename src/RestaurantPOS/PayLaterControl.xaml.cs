@@ -736,6 +736,7 @@ namespace RestaurantPOS
                 command.Parameters.AddWithValue("@id", id);
                 command.ExecuteNonQuery();
             }
+            HelperClass.RecordPayment(id);
             ItemChanged?.Invoke(this, EventArgs.Empty);
         }
 

@@ -1,11 +1,12 @@
 using System.Data.SQLite;
+using RestaurantPOS.Services;
 using Xunit;
 
 namespace RestaurantPOS.Tests;
 
 // The POS's tax: each line's own rate on its discounted price, as the order screen shows it and as Pay Later's
-// receipt recomputes it from the saved OrderItems.
-public class HelperClassTests : IDisposable
+// receipt recomputes it from the saved OrderItems; a paid order recorded in the back office.
+public class HelperClassTests : DatabaseTest, IDisposable
 {
     private readonly string _path = Path.Combine(Path.GetTempPath(), $"pos-{Guid.NewGuid():N}.db");
 
@@ -48,6 +49,34 @@ public class HelperClassTests : IDisposable
 
         Assert.Equal(HelperClass.CalculateTotalTax(_items, 10m), HelperClass.CalculateTotalTax(7, 10m));
         Assert.Equal(0m, HelperClass.CalculateTotalTax(9, 10m));
+    }
+
+    [Fact]
+    public void A_paid_cash_order_reaches_the_back_office_sales_and_the_business_days_expected_cash()
+    {
+        using (var connection = new SQLiteConnection($"Data Source={_path};Version=3;"))
+        {
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = @"CREATE TABLE Orders (Id INTEGER PRIMARY KEY AUTOINCREMENT, InvoiceNumber TEXT, TableNumber INTEGER,
+                NetValue REAL, Tip REAL, PaymentMethod_En TEXT, PaymentStatus TEXT);
+                CREATE TABLE OrderItems (Id INTEGER PRIMARY KEY AUTOINCREMENT, OrderId INTEGER, MenuItemName TEXT, MenuItemCategory TEXT,
+                Quantity INTEGER, UnitPrice REAL);
+                INSERT INTO Orders (InvoiceNumber, TableNumber, NetValue, Tip, PaymentMethod_En, PaymentStatus)
+                VALUES ('20261210-120000-0001', 4, 26, 3, 'Cash', 'Paid');
+                INSERT INTO OrderItems (OrderId, MenuItemName, MenuItemCategory, Quantity, UnitPrice)
+                VALUES (1, 'Burger', 'Food', 2, 10), (1, 'Water', 'Drinks', 3, 2);";
+            command.ExecuteNonQuery();
+        }
+        HeaderBarControl.CurrentUser = "cashier";
+        DatabaseService.OpenBusinessSession(100m, "admin");
+
+        HelperClass.RecordPayment(1);
+
+        var sales = DatabaseService.GetProductSales(DateTime.Today, DateTime.Today.AddDays(1));
+        Assert.Equal(new[] { ("Water", 3, 6m), ("Burger", 2, 20m) }, sales.Select(r => (r.ProductName, r.Quantity, r.Sales)));
+        var summary = DatabaseService.GetOpenBusinessSessionSummary()!;
+        Assert.Equal((26m, 3m, 129m, 1), (summary.CashSales, summary.CashTips, summary.ExpectedCash, summary.Transactions));
     }
 
     [Fact]
