@@ -75,10 +75,18 @@ namespace RestaurantPOS
             {
                 tablesControl.RefreshItems();
             };
+            payLaterControl.ItemChanged += (s, r) =>
+            {
+                pos.LoadMenuItems();
+            };
 
             pos.ItemChanged += (s, r) =>
             {
                 tablesControl.RefreshItems();
+            };
+            pos.ItemChanged += (s, r) =>
+            {
+                payLaterControl.RefreshDineInTable();
             };
             pos.ItemChanged += (s, r) =>
             {
@@ -124,6 +132,10 @@ namespace RestaurantPOS
             {
                 menu.UpdateInventoryItems();
             };
+            reports.ItemChanged += (s, r) =>
+            {
+                pos.LoadMenuItems();
+            };
 
             
 
@@ -162,6 +174,11 @@ namespace RestaurantPOS
                 adminsettings.CurrencyChanged += (s, r) =>
                 {
                     payLaterControl.ApplyCurrency();
+                };
+                adminsettings.OrdersChanged += (s, r) =>
+                {
+                    tablesControl.RefreshItems();
+                    payLaterControl.RefreshDineInTable();
                 };
 
                 

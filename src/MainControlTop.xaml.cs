@@ -127,12 +127,20 @@ namespace RestaurantPOS
             {
                 tablesControl.RefreshItems();
             };
+            payLaterControl.ItemChanged += (s, r) =>
+            {
+                pos.LoadMenuItems();
+            };
             payLaterControl.GoToPOSRequested += OnGoToPOSRequested;
             payLaterControl.UpdateTablesControl += tablesControl.RefreshItems;
 
             pos.ItemChanged += (s, r) =>
             {
                 tablesControl.RefreshItems();
+            };
+            pos.ItemChanged += (s, r) =>
+            {
+                payLaterControl.RefreshDineInTable();
             };
             pos.ItemChanged += (s, r) =>
             {
@@ -181,6 +189,10 @@ namespace RestaurantPOS
             reports.ItemChanged += (s, r) =>
             {
                 menu.UpdateInventoryItems();
+            };
+            reports.ItemChanged += (s, r) =>
+            {
+                pos.LoadMenuItems();
             };
 
             mainTabControl.Items.Add(tabItemDashboard);
@@ -236,6 +248,11 @@ namespace RestaurantPOS
                 adminsettings.CurrencyChanged += (s, r) =>
                 {
                     payLaterControl.ApplyCurrency();
+                };
+                adminsettings.OrdersChanged += (s, r) =>
+                {
+                    tablesControl.RefreshItems();
+                    payLaterControl.RefreshDineInTable();
                 };
 
                 mainTabControl.Items.Add(tabStaff);

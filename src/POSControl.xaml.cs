@@ -39,6 +39,10 @@ namespace RestaurantPOS
         public POSControl()
         {
             InitializeComponent();
+            // A new login starts with no moved-back order
+            isDineInOrderActive = false;
+            dineIn_OrderNo = 0;
+            invoiceId = 0;
             ResetOrder();
             LoadMenuItems();
         }
@@ -540,7 +544,23 @@ namespace RestaurantPOS
         {
             if (transferredOrderId != 0)
             {
-                POSMessageBoxOK.Show(Strings.MsgPayLaterWarning);
+                // Only a moved-back order cancelled meanwhile (Reports) leaves the POS without being finalised
+                using (var connection = new SQLiteConnection($"Data Source={MainWindow.DatabaseFile};Version=3;"))
+                {
+                    connection.Open();
+                    var command = new SQLiteCommand("SELECT Status FROM Orders WHERE Id = @id;", connection);
+                    command.Parameters.AddWithValue("@id", transferredOrderId);
+                    if (command.ExecuteScalar()?.ToString() != Strings.StrCancelled)
+                    {
+                        POSMessageBoxOK.Show(Strings.MsgPayLaterWarning);
+                        return;
+                    }
+                }
+                isDineInOrderActive = false;
+                dineIn_OrderNo = 0;
+                invoiceId = 0;
+                ResetOrder();
+                MainSnackbar.MessageQueue.Enqueue(Strings.MsgOrderHasBeenCancelled);
                 return;
             }
             if (await Confirm(Strings.MsgCancelActiveOrder))

@@ -56,23 +56,24 @@ namespace RestaurantPOS
             }
             else if (login.SelectedAction == "OPEN")
             {
-                decimal? openingCash = AskAmount("영업 개시 - 시재금");
+                decimal? openingCash = AskAmount(LocalizationService.AdminText("영업 개시") + " - " + LocalizationService.AdminText("최초 시재금"));
                 if (openingCash.HasValue)
                     DatabaseService.OpenBusinessSession(openingCash.Value, login.SelectedAdminId);
             }
             else if (login.SelectedAction == "CLOSE")
             {
-                decimal? actualCash = AskAmount("영업 마감 - 실제 현금");
+                decimal? actualCash = AskAmount(LocalizationService.AdminText("영업 마감") + " - " + LocalizationService.AdminText("실제 현금 보유액"));
                 if (!actualCash.HasValue) return;
                 var session = DatabaseService.CloseBusinessSession(actualCash.Value, login.SelectedAdminId);
-                MessageBox.Show($"예상 현금: {session.ExpectedCash:N2}\n실제 현금: {session.ActualCash:N2}\n차액: {session.Difference:N2}", "영업 마감");
+                MessageBox.Show($"{LocalizationService.AdminText("예상 현금 보유액")}: {session.ExpectedCash:N2}\n{LocalizationService.AdminText("실제 현금 보유액")}: {session.ActualCash:N2}\n" +
+                                $"{LocalizationService.AdminText("차액 (실제 - 예상)")}: {session.Difference:N2}", LocalizationService.AdminText("영업 마감"));
             }
         }
 
         private decimal? AskAmount(string title)
         {
             TextBox input = new TextBox { Margin = new Thickness(0, 8, 0, 8) };
-            Button ok = new Button { Content = "OK", IsDefault = true, Width = 80, HorizontalAlignment = HorizontalAlignment.Right };
+            Button ok = new Button { Content = LocalizationService.AdminText("확인"), IsDefault = true, Width = 80, HorizontalAlignment = HorizontalAlignment.Right };
             Window dialog = new Window
             {
                 Title = title,

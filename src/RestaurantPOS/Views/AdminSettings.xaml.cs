@@ -329,14 +329,14 @@ namespace RestaurantPOS
             ShowMessage(success, Strings.StrExport);
         }
         // Reset & Import & Export & Reset Confirm
-        private void ResetMenu_Click(object sender, RoutedEventArgs e)
+        private async void ResetMenu_Click(object sender, RoutedEventArgs e)
         {
-            ResetTableWithAutoincrement("MenuItems");
+            await ResetTableWithAutoincrement("MenuItems");
             MenuChanged?.Invoke(this, EventArgs.Empty);
         }
-        private void ResetCustomers_Click(object sender, RoutedEventArgs e)
+        private async void ResetCustomers_Click(object sender, RoutedEventArgs e)
         {
-            ResetTableWithAutoincrement("Customers");
+            await ResetTableWithAutoincrement("Customers");
             CustomersChanged?.Invoke(this, EventArgs.Empty);
         }
         private async void ResetOrders_Click(object sender, RoutedEventArgs e)
@@ -401,7 +401,7 @@ namespace RestaurantPOS
             POSMessageBoxOK.Show(operation + " " + (success ? Strings.StrSucceeded : Strings.StrFailed));
         }
 
-        private async void ResetTableWithAutoincrement(string tableName)
+        private async Task ResetTableWithAutoincrement(string tableName)
         {
             string dbPath = MainWindow.DatabaseFile;
             txtMessage.Text = Strings.MsgDeleteAllFromTable.Replace(":", ":\n").Replace("_", tableName);
@@ -579,6 +579,7 @@ namespace RestaurantPOS
                         newCommand.Parameters.AddWithValue("@tax", taxValue);
                         newCommand.ExecuteNonQuery();
                     }
+                    MenuChanged?.Invoke(this, EventArgs.Empty);
                 }
             }
             else
