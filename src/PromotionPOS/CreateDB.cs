@@ -123,9 +123,6 @@ namespace RestaurantPOS
 
                         command.CommandText = "INSERT INTO Settings (Id) VALUES (1)";
                         command.ExecuteNonQuery();
-
-                        Properties.Settings.Default.db = dbPath;
-                        Properties.Settings.Default.Save();
                     }
                 }
             }

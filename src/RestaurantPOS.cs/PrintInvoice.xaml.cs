@@ -57,7 +57,12 @@ namespace RestaurantPOS
             txtCurrDate.Text = RestaurantPOS.Resources.Strings.StrDate + ": " + invoice.CreatedAt;
             txtOrderNumber.Text = invoice.OrderNumber.ToString("D4");
             txtOrderType.Text = invoice.OrderType;
-            txtFooter.Text = Properties.Settings.Default.InvoiceFooter;
+            if (Properties.Settings.Default.ShowFooter)
+                txtFooter.Text = Properties.Settings.Default.InvoiceFooter;
+            else
+            {
+                this.txtFooter.Height = 0;
+            }
             txtUser.Text = RestaurantPOS.Resources.Strings.StrUser + ": " + HeaderBarControl.CurrentUser;
             txtCustomer.Text = RestaurantPOS.Resources.Strings.StrName + ": " + invoice.CustomerDetails;
             if (invoice.DiscountRate > 0)

@@ -19,6 +19,7 @@ public partial class App : Application
         if (!VerifyInstalledMachine())
         {
             MessageBox.Show("Esta copia de GP-PosPRO no fue instalada correctamente en este equipo.\n\nEjecute GP-PosPRO-Setup.exe para instalar el programa.", "GP-PosPRO", MessageBoxButton.OK, MessageBoxImage.Error);
+            StartupUri = null;
             Shutdown();
             return;
         }
@@ -31,6 +32,7 @@ public partial class App : Application
             var license = new LicenseWindow(settings);
             if (license.ShowDialog() != true || !license.Activated)
             {
+                StartupUri = null;
                 Shutdown();
                 return;
             }
@@ -40,6 +42,7 @@ public partial class App : Application
         {
             if (new TrialNoticeWindow(settings).ShowDialog() != true)
             {
+                StartupUri = null;
                 Shutdown();
                 return;
             }

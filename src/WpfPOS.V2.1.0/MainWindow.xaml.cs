@@ -99,6 +99,8 @@ namespace RestaurantPOS
             {
                 path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "RestaurantPOS.db");
                 CreateDB.CreateNewDB(path);
+                Properties.Settings.Default.db = path;
+                Properties.Settings.Default.Save();
             }
             return path;
         }

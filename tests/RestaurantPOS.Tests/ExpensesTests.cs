@@ -7,18 +7,19 @@ namespace RestaurantPOS.Tests;
 public class ExpensesTests : DatabaseTest
 {
     [Fact]
-    public void Expense_templates_are_saved_and_loaded_and_inactive_ones_only_on_request()
+    public void Expense_templates_are_saved_with_their_default_amount_and_loaded_and_inactive_ones_only_on_request()
     {
-        var rent = new ExpenseTemplate { Name = "Renta", Category = "RENT", Frequency = "MONTHLY" };
+        var rent = new ExpenseTemplate { Name = "Renta", Category = "RENT", Frequency = "MONTHLY", DefaultAmount = 25000m };
         var gas = new ExpenseTemplate { Name = "Gas", Category = "UTILITY", Frequency = "WEEKLY", IsActive = false };
         DatabaseService.SaveExpenseTemplates(new[] { rent, gas });
 
         rent.Name = "Renta local";
+        rent.DefaultAmount = 26500.5m;
         DatabaseService.SaveExpenseTemplates(new[] { rent });
 
         Assert.True(rent.Id > 0 && gas.Id > 0);
         var active = Assert.Single(DatabaseService.LoadExpenseTemplates());
-        Assert.Equal(("Renta local", "RENT", "MONTHLY"), (active.Name, active.Category, active.Frequency));
+        Assert.Equal(("Renta local", "RENT", "MONTHLY", 26500.5m), (active.Name, active.Category, active.Frequency, active.DefaultAmount));
         Assert.Equal(new[] { "Gas", "Renta local" }, DatabaseService.LoadExpenseTemplates(activeOnly: false).Select(t => t.Name));
     }
 

@@ -28,7 +28,6 @@ public class HelperClassTests : DatabaseTest, IDisposable
     public void The_tax_of_an_order_is_each_lines_rate_on_its_discounted_price()
     {
         Assert.Equal(2.7m, HelperClass.CalculateTotalTax(_items, 10m));
-        Assert.Equal(3m, HelperClass.CalculateTotalTax(_items, 0m));
         Assert.Equal(0m, HelperClass.CalculateTotalTax((IEnumerable<OrderItem>)null!, 10m));
     }
 

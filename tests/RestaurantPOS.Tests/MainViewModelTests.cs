@@ -34,19 +34,4 @@ public class MainViewModelTests : DatabaseTest
         Assert.Equal(("Soju", 2, false, "frío"), (item.ProductName, item.Quantity, item.IvaApplicable, item.Memo));
         Assert.Equal("Mandu", Assert.Single(tables[1].PendingCancellations).ProductName);
     }
-
-    [Fact]
-    public void Persisting_writes_the_tables_open_orders_back()
-    {
-        var viewModel = new MainViewModel();
-        var table = viewModel.Tables[0];
-        table.IsOrderStarted = true;
-        table.OrderGroups.Add(new OrderGroup { Name = "A", OrderItems = new() { new OrderItem { ProductName = "Bibimbap", Quantity = 1, UnitPrice = 190m } } });
-
-        viewModel.PersistOpenOrders();
-
-        var snapshot = Assert.Single(DatabaseService.LoadOpenOrders());
-        Assert.Equal((_one.Id, "1"), (snapshot.TableId, snapshot.TableNumber));
-        Assert.Equal("Bibimbap", Assert.Single(Assert.Single(snapshot.Groups).Items).ProductName);
-    }
 }

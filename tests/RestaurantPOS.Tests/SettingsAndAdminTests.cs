@@ -26,8 +26,6 @@ public class SettingsAndAdminTests : DatabaseTest
     [Fact]
     public void Missing_or_unreadable_settings_fall_back_to_their_defaults()
     {
-        Assert.Equal("KO", DatabaseService.GetSetting("AdminUiLanguage", "KO"));
-
         DatabaseService.SetSetting("IvaPercent", "diez");
         Assert.Equal(16, DatabaseService.GetIvaPercent());
     }

@@ -20,6 +20,11 @@ namespace RestaurantPOS
 
                 }
 
+                // Lay the Grid out first: it may never have been shown
+                grid.Measure(new System.Windows.Size(double.PositiveInfinity, double.PositiveInfinity));
+                grid.Arrange(new System.Windows.Rect(grid.DesiredSize));
+                grid.UpdateLayout();
+
                 // Print the Grid
                 printDialog.PrintVisual(grid, "Invoice");
             }

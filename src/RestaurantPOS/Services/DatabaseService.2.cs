@@ -243,7 +243,7 @@ ORDER BY TerminationDate DESC, Id DESC;";
             cmd.Parameters.AddWithValue("$n", t.Name ?? "");
             cmd.Parameters.AddWithValue("$c", t.Category ?? "GENERAL");
             cmd.Parameters.AddWithValue("$f", t.Frequency ?? "MONTHLY");
-            cmd.Parameters.AddWithValue("$a", 0d);
+            cmd.Parameters.AddWithValue("$a", Convert.ToDouble(t.DefaultAmount));
             cmd.Parameters.AddWithValue("$active", t.IsActive ? 1 : 0);
             var obj = cmd.ExecuteScalar();
             if (t.Id <= 0 && obj != null) t.Id = Convert.ToInt64(obj);

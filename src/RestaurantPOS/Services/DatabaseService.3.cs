@@ -356,6 +356,8 @@ VALUES($paymentId, $name, $category, $quantity, $unitPrice, $lineTotal);";
                 dest.Open();
                 source2.BackupDatabase(dest);
             }
+            // Pooled connections keep the files open, which Windows refuses to overwrite
+            SqliteConnection.ClearAllPools();
             string temp = Path.Combine(DatabaseDirectory, "restaurantpos_restore_tmp.db");
             if (File.Exists(temp)) File.Delete(temp);
             File.Copy(source, temp, true);

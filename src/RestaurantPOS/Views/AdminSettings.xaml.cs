@@ -51,6 +51,7 @@ namespace RestaurantPOS
             chkVAT.IsChecked = (Properties.Settings.Default.ShowVAT ? true : false);
             chkHeader.IsChecked = (Properties.Settings.Default.ShowHeader ? true : false);
             chkFooter.IsChecked = (Properties.Settings.Default.ShowFooter ? true : false);
+            chkPrintQRCode.IsChecked = (Properties.Settings.Default.ShowQR ? true : false);
             chkPrintRestaurantReceipt.IsChecked = (Properties.Settings.Default.PrintRestaurantReceipt ? true : false);
         }
 
