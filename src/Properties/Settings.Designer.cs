@@ -322,5 +322,29 @@ namespace RestaurantPOS.Properties {
                 this["SmtpSender"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:8000/RestaurantPOS.xml")]
+        public string UpdateXmlUrl {
+            get {
+                return ((string)(this["UpdateXmlUrl"]));
+            }
+            set {
+                this["UpdateXmlUrl"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:8000/RestaurantPOS.exe")]
+        public string UpdateDownloadUrl {
+            get {
+                return ((string)(this["UpdateDownloadUrl"]));
+            }
+            set {
+                this["UpdateDownloadUrl"] = value;
+            }
+        }
     }
 }

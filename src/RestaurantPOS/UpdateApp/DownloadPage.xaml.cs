@@ -62,7 +62,7 @@ namespace RestaurantPOS.UpdateApp
                 WebClient client = new WebClient();
                 client.DownloadProgressChanged += client_DownloadProgressChanged;
                 client.DownloadFileCompleted += client_DownloadFileCompleted;
-                client.DownloadFileAsync(new Uri("https://downloads.example/2021/downloads/RestaurantPOS/RestaurantPOS.exe"), path + "RestaurantPOS.exe");
+                client.DownloadFileAsync(new Uri(Properties.Settings.Default.UpdateDownloadUrl), path + "RestaurantPOS.exe");
             }
             catch (Exception err)
             {

@@ -40,7 +40,7 @@ namespace RestaurantPOS.UpdateApp
             Mouse.OverrideCursor = Cursors.Wait;
 
             // The URL of the XML file.
-            string xmlURL = "https://updates.example/2021/downloads/RestaurantPOS/RestaurantPOS.xml";
+            string xmlURL = Properties.Settings.Default.UpdateXmlUrl;
             XmlTextReader reader = null;
             
             try
