@@ -3,7 +3,6 @@ using System;
 using System.Data.SQLite;
 using System.Net.Mail;
 using System.Security.Cryptography;
-using System.Text;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -163,7 +162,7 @@ namespace RestaurantPOS.ResetPassword
                 {
                     conn.Open();
                     SQLiteCommand command = new SQLiteCommand("UPDATE Users SET Password = @password WHERE Username = @username", conn);
-                    command.Parameters.AddWithValue("@password", HashPassword(newPasswordBox.Password));
+                    command.Parameters.AddWithValue("@password", EmployeeProfile.HashPassword(newPasswordBox.Password));
                     command.Parameters.AddWithValue("@username", verifiedUsername);
                     command.ExecuteNonQuery();
                 }
@@ -184,15 +183,6 @@ namespace RestaurantPOS.ResetPassword
                 SQLiteCommand command = new SQLiteCommand("SELECT Email FROM Users WHERE Username = @username", conn);
                 command.Parameters.AddWithValue("@username", username);
                 return command.ExecuteScalar() as string;
-            }
-        }
-
-        private string HashPassword(string password)
-        {
-            using (SHA256 sha256 = SHA256.Create())
-            {
-                byte[] bytes = sha256.ComputeHash(Encoding.UTF8.GetBytes(password));
-                return Convert.ToBase64String(bytes);
             }
         }
 

@@ -181,7 +181,7 @@ namespace RestaurantPOS
             return false;
         }
 
-        private static string HashPassword(string password)
+        internal static string HashPassword(string password)
         {
             using (var sha256 = SHA256.Create())
             {
