@@ -39,11 +39,7 @@ namespace RestaurantPOS
         public POSControl()
         {
             InitializeComponent();
-            // A new login starts with no moved-back order
-            isDineInOrderActive = false;
-            dineIn_OrderNo = 0;
-            invoiceId = 0;
-            ResetOrder();
+            ResetMovedBackOrder(); // A new login starts with no moved-back order
             LoadMenuItems();
         }
 
@@ -339,12 +335,9 @@ namespace RestaurantPOS
 
                 MainSnackbar.MessageQueue.Enqueue(Strings.MsgDataSavedSuccessfully);
                 if (transferredOrderId != 0)
-                {
-                    isDineInOrderActive = false;
-                    dineIn_OrderNo = 0;
-                    invoiceId = 0;
-                }
-                ResetOrder();
+                    ResetMovedBackOrder();
+                else
+                    ResetOrder();
                 LoadMenuItems();
                 ItemChanged?.Invoke(this, EventArgs.Empty);
             }
@@ -556,10 +549,7 @@ namespace RestaurantPOS
                         return;
                     }
                 }
-                isDineInOrderActive = false;
-                dineIn_OrderNo = 0;
-                invoiceId = 0;
-                ResetOrder();
+                ResetMovedBackOrder();
                 MainSnackbar.MessageQueue.Enqueue(Strings.MsgOrderHasBeenCancelled);
                 return;
             }
@@ -591,6 +581,15 @@ namespace RestaurantPOS
         private void DialogButton_Click(object sender, RoutedEventArgs e)
         {
             DialogHost.CloseDialogCommand.Execute((sender as Button)?.Tag, sender as Button);
+        }
+
+        // Ready for the next order, with no order moved back from Pay Later held any more
+        private void ResetMovedBackOrder()
+        {
+            isDineInOrderActive = false;
+            dineIn_OrderNo = 0;
+            invoiceId = 0;
+            ResetOrder();
         }
 
         // Ready for the next order
