@@ -132,10 +132,7 @@ namespace RestaurantPOS
         {
             if (justPrint)
             {
-                if(tableItem != null)
-                {
-                    PrintReceipt();
-                }
+                PrintReceipt();
                 Close();
                 return;
             }

@@ -252,7 +252,7 @@ namespace RestaurantPOS
         public decimal AfterDiscount => SubTotal - Discount;
         public decimal TotalTax { get; set; }
         public decimal Tip { get; set; }
-        public decimal Total => SubTotal - Discount + TotalTax;
+        public decimal Total => SubTotal - Discount + TotalTax + Tip;
     }
 
     public class InvoiceItems

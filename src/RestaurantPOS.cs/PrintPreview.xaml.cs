@@ -119,6 +119,7 @@ namespace RestaurantPOS
             MainWindow.Printer1 = cmbPrinters.Text;
             MainWindow.Printer2 = cmbPrinters.Text;
 
+            blPrinterSaved.Text = RestaurantPOS.Resources.Strings.StrDefaultPrinterSaved;
             blPrinterSaved.Visibility = Visibility.Visible;
             Task.Delay(2000).ContinueWith(_ =>
             {

@@ -121,7 +121,7 @@ namespace RestaurantPOS
 
                     if (!string.IsNullOrEmpty(txtSearchDineIn.Text))
                     {
-                        query = query.Replace("ORDER BY", "AND OrderNumber = @orderNumber OR OrderType_En = 'Dine-in' AND PaymentMethod_En = 'Pay Later' AND InvoiceNumber LIKE @invoiceSearch ORDER BY");
+                        query = query.Replace("ORDER BY", "AND (OrderNumber = @orderNumber OR InvoiceNumber LIKE @invoiceSearch) ORDER BY");
                         command.Parameters.AddWithValue("@orderNumber", txtSearchDineIn.Text);
                         command.Parameters.AddWithValue("@invoiceSearch", "%" + txtSearchDineIn.Text + "%");
                     }
@@ -187,7 +187,7 @@ namespace RestaurantPOS
                         POSMessageBoxOK.Show("Please check search inputs.");
                         return;
                     }
-                    string tableQuery = "SELECT * FROM Orders WHERE OrderType_En = 'Dine-in' AND PaymentMethod_En = 'Pay Later' AND TableNumber = " + tableNumber + " ORDER BY OrderNumber;";
+                    string tableQuery = $"SELECT * FROM Orders WHERE Status != '{Strings.StrCancelled}' AND OrderType_En = 'Dine-in' AND PaymentMethod_En = 'Pay Later' AND TableNumber = " + tableNumber + " ORDER BY OrderNumber;";
                     InitializeDineInTable(tableQuery);
                 }
             }
@@ -206,6 +206,7 @@ namespace RestaurantPOS
                 txtDineInTip.Text = $"{MainWindow.currency} {item.Tip:0.00}";
                 txtDineInTotal.Text = $"{MainWindow.currency} {item.TotalAmount:0.00}";
                 dineInOrderNumber = item.OrderNumber;
+                discount = item.TotalDiscount;
                 AddMenuItems(item.Id, "DineIn");
                 dineInTransferItems.Clear();
                 dineInTransferItems = DineInItemsGrid.ItemsSource.Cast<OrderItem>().ToList();
@@ -228,7 +229,7 @@ namespace RestaurantPOS
                 txtMessage.Text = Strings.MsgWarningCancelOrder.Replace('_', '\n') + " " + dineInOrderNumber.ToString("D4") + Strings.StrQuestionMark;
                 if (System.Globalization.CultureInfo.CurrentUICulture.TextInfo.IsRightToLeft)
                     txtMessage.FlowDirection = FlowDirection.RightToLeft;
-                RestockComboBox();
+                RestockComboBox(dineInSelectedItems);
                 _action = "CancelDineInOrder";
                 MainDialogHost.IsOpen = true;
             }
@@ -358,7 +359,7 @@ namespace RestaurantPOS
                     command.CommandText = query;
                     if (!string.IsNullOrEmpty(txtSearchDelivery.Text))
                     {
-                        query = query.Replace("ORDER BY", "AND InvoiceNumber LIKE @search OR OrderType_En = 'Delivery' AND PaymentMethod_En = 'Pay Later' AND CustomerDetails LIKE @search ORDER BY");
+                        query = query.Replace("ORDER BY", "AND (InvoiceNumber LIKE @search OR CustomerDetails LIKE @search) ORDER BY");
                         command.Parameters.AddWithValue("@search", "%" + txtSearchDelivery.Text + "%");
                     }
                     command.CommandText = query;
@@ -407,6 +408,7 @@ namespace RestaurantPOS
                 txtTax.Text =      $"{MainWindow.currency} {item.Tax:0.00}";
                 txtTip.Text =      $"{MainWindow.currency} {item.Tip:0.00}";
                 txtTotal.Text =    $"{MainWindow.currency} {item.TotalAmount:0.00}";
+                discount = item.TotalDiscount;
                 AddMenuItems(item.Id, "Delivery");
                 deliveryOrderNumber = item.OrderNumber;
             }
@@ -447,7 +449,7 @@ namespace RestaurantPOS
                 txtMessage.Text = $"{Strings.StrWarningReturnItems.Replace(".", ".\n")} {deliveryOrderNumber.ToString("D4")}{Strings.StrQuestionMark}";
                 if (System.Globalization.CultureInfo.CurrentUICulture.TextInfo.IsRightToLeft)
                     txtMessage.FlowDirection = FlowDirection.RightToLeft;
-                RestockComboBox();
+                RestockComboBox(deliverySelectedItems);
                 _action = "CancelDeliveryOrder";
                 MainDialogHost.IsOpen = true;
             }
@@ -586,9 +588,12 @@ namespace RestaurantPOS
             printWindow.TriggerWindowLoaded();
         }
 
-        private void RestockComboBox()
+        private void RestockComboBox(List<OrderItem> orderItems)
         {
-            if (payLaterItems == null || !payLaterItems.Any())
+            // A dialog answered No leaves its list and choice behind: start from this order's items only
+            contentGrid.Children.Clear();
+            restockMenuItem.Clear();
+            if (orderItems == null || !orderItems.Any())
             {
                 return;
             }
@@ -596,7 +601,7 @@ namespace RestaurantPOS
             // Initialize and configure the RestockControl
             restockControl = new RestockControl
             {
-                ItemsSource = payLaterItems,
+                ItemsSource = orderItems,
                 Margin = new Thickness(5),
                 HorizontalAlignment = HorizontalAlignment.Stretch,
                 VerticalAlignment = VerticalAlignment.Top
@@ -800,6 +805,8 @@ namespace RestaurantPOS
         private void ResetProperties()
         {
             txtDetails.Text = Strings.MsgPleaseSelectItem;
+            if (POSControl.isDineInOrderActive)
+                return; // The POS still holds the order moved back to it: its state stays until it is finalised
             POSControl.isDineInOrderActive = false;
             POSControl.dineIn_OrderNo = 0;
             POSControl.InvoiceNo = "0";

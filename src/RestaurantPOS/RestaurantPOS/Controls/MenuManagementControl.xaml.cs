@@ -165,7 +165,7 @@ namespace RestaurantPOS
                 if (confirmed)
                 {
                     string databaseFile = MainWindow.DatabaseFile;
-                    if ((menuItemsGrid.SelectedItem as MenuItem) is MenuItem selectedItem)
+                    if (menuItem is MenuItem selectedItem) // The row whose button was clicked, selected or not
                     {
                         // The row has already been updated with user edits
                         // DataGrid binding automatically updates the MenuItem object in the collection
@@ -263,8 +263,8 @@ namespace RestaurantPOS
 
         private void AddItem_Click(object sender, RoutedEventArgs e)
         {
-            if (decimal.TryParse(txtPrice.Text, out decimal price) && int.TryParse(txtStock.Text, out int stock) &&
-                decimal.TryParse(txtTax.Text, out decimal tax))
+            if (decimal.TryParse(txtPrice.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal price) && int.TryParse(txtStock.Text, out int stock) &&
+                decimal.TryParse(txtTax.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal tax))
             {
                 if (!string.IsNullOrWhiteSpace(txtItemName.Text))
                 {
