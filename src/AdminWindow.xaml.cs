@@ -101,6 +101,7 @@ namespace RestaurantPOS
         {
             if (sender is not Border border || border.Tag is not TableConfig table) return;
             SelectTable(table);
+            border = TableCanvas.Children.OfType<Border>().First(x => ReferenceEquals(x.Tag, table)); // SelectTable drew the tables anew
             _dragBorder = border;
             _dragStart = e.GetPosition(TableCanvas);
             _dragOriginX = Canvas.GetLeft(border);
@@ -177,8 +178,9 @@ namespace RestaurantPOS
                 _selectedTable.Width = diameter;
                 _selectedTable.Height = diameter;
                 _updatingTableEditor = true;
-                TableWidthBox.Text = diameter.ToString(System.Globalization.CultureInfo.InvariantCulture);
-                TableHeightBox.Text = diameter.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                // The box being typed in keeps its text: a width still being typed may be below 50 for now
+                if (sender != TableWidthBox) TableWidthBox.Text = diameter.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                if (sender != TableHeightBox) TableHeightBox.Text = diameter.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 _updatingTableEditor = false;
             }
             DrawTables();

@@ -102,6 +102,18 @@ public partial class VacationPlanWindow : Window
     /// </summary>
     private void CalendarDayButton_Loaded(object sender, RoutedEventArgs e)
     {
+        if (sender is CalendarDayButton dayButton)
+        {
+            // The calendar reuses its day buttons for another month without loading them again:
+            // clear the earlier marks, and mark again whenever a button gets another date.
+            dayButton.DataContextChanged -= CalendarDayButton_DataContextChanged;
+            dayButton.DataContextChanged += CalendarDayButton_DataContextChanged;
+            dayButton.ClearValue(BackgroundProperty);
+            dayButton.ClearValue(BorderBrushProperty);
+            dayButton.ClearValue(BorderThicknessProperty);
+            dayButton.ClearValue(ToolTipProperty);
+        }
+
         if (sender is not CalendarDayButton button || button.DataContext is not DateTime date)
             return;
 
@@ -114,6 +126,9 @@ public partial class VacationPlanWindow : Window
         button.BorderThickness = new Thickness(2);
         button.ToolTip = "다른 직원 휴가: " + string.Join(", ", others.Select(x => x.EmployeeName));
     }
+
+    private void CalendarDayButton_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        => CalendarDayButton_Loaded(sender, new RoutedEventArgs());
 
     private void Save_Click(object sender, RoutedEventArgs e)
     {

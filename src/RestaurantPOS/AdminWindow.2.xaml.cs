@@ -70,7 +70,7 @@ public partial class AdminWindow : Window
             DatabaseService.SetSetting("AdminId", AdminIdBox.Text.Trim());
 
         if (!string.IsNullOrWhiteSpace(AdminPasswordBox.Password))
-            DatabaseService.SetSetting("AdminPassword", AdminPasswordBox.Password);
+            DatabaseService.SetSetting("AdminPassword", DatabaseService.HashPassword(AdminPasswordBox.Password));
 
         MessageBox.Show("일반 설정이 저장되었습니다.", "저장", MessageBoxButton.OK, MessageBoxImage.Information);
     }

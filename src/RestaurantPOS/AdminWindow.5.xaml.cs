@@ -90,7 +90,7 @@ public partial class AdminWindow : Window
         confirm.Click += (_, _) =>
         {
             string actual = DatabaseService.GetSetting("AdminPassword", "12345");
-            if (passwordBox.Password != actual)
+            if (!DatabaseService.VerifyPassword(passwordBox.Password, actual, passwordBox.Password))
             {
                 MessageBox.Show(confirmWindow, "관리자 비밀번호가 올바르지 않습니다.", "비밀번호 확인", MessageBoxButton.OK, MessageBoxImage.Warning);
                 passwordBox.Clear();

@@ -95,7 +95,7 @@ public partial class AdminWindow : Window
         PosMenuColumnsBox.Text = RestaurantPOS.Services.DatabaseService.GetSetting("PosMenuColumns", "3");
         PosMenuRowsBox.Text = Math.Max(4, int.TryParse(RestaurantPOS.Services.DatabaseService.GetSetting("PosMenuRows", "4"), out var menuRows) ? menuRows : 4).ToString(CultureInfo.InvariantCulture);
         AdminIdBox.Text = RestaurantPOS.Services.DatabaseService.GetSetting("AdminId", "admin");
-        AdminPasswordBox.Password = RestaurantPOS.Services.DatabaseService.GetSetting("AdminPassword", "12345");
+        AdminPasswordBox.Password = ""; // The saved password is not shown: left empty, saving keeps it
         SetLanguageRadios(RestaurantPOS.Services.DatabaseService.GetSetting("UserUiLanguage", "ES"), UserLanguageSpanishRadio, UserLanguageKoreanRadio);
         SetLanguageRadios(RestaurantPOS.Services.DatabaseService.GetSetting("AdminUiLanguage", "KO"), AdminLanguageSpanishRadio, AdminLanguageKoreanRadio);
         SelectComboByTag(DisplayModeCombo, RestaurantPOS.Services.DatabaseService.GetSetting("DisplayMode", "NORMAL"));

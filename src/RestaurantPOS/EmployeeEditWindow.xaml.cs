@@ -59,7 +59,7 @@ namespace RestaurantPOS
         private void Save_Click(object sender, RoutedEventArgs e)
         {
             if (string.IsNullOrWhiteSpace(NameBox.Text)) { MessageBox.Show("직원 이름을 입력하세요.", "직원 추가"); return; }
-            if (!decimal.TryParse(WeeklyPayBox.Text.Trim().Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out var pay) || pay < 0)
+            if (!decimal.TryParse(WeeklyPayBox.Text.Trim(), NumberStyles.Number, CultureInfo.InvariantCulture, out var pay) || pay < 0)
             { MessageBox.Show("주급을 숫자로 입력하세요.", "직원 추가"); return; }
             var days = new[]
             {

@@ -43,7 +43,7 @@ namespace RestaurantPOS
         private void Save_Click(object sender, RoutedEventArgs e)
         {
             if (TemplateCombo.SelectedItem is not ExpenseTemplate template) return;
-            if (!decimal.TryParse(AmountBox.Text.Trim().Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out var amount) || amount <= 0)
+            if (!decimal.TryParse(AmountBox.Text.Trim(), NumberStyles.Number, CultureInfo.InvariantCulture, out var amount) || amount <= 0)
             {
                 MessageBox.Show("지출 금액을 입력하세요.", "지출 추가"); return;
             }

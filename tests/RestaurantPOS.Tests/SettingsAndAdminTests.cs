@@ -16,6 +16,18 @@ public class SettingsAndAdminTests : DatabaseTest
     }
 
     [Fact]
+    public void A_changed_admin_password_is_kept_salted_and_logs_in_but_its_stored_form_does_not()
+    {
+        string stored = DatabaseService.HashPassword("9876");
+        DatabaseService.SetSetting("AdminPassword", stored);
+
+        Assert.NotEqual(stored, DatabaseService.HashPassword("9876"));
+        Assert.True(DatabaseService.ValidateAdmin("admin", "9876"));
+        Assert.False(DatabaseService.ValidateAdmin("admin", stored));
+        Assert.False(DatabaseService.ValidateAdmin("admin", "9875"));
+    }
+
+    [Fact]
     public void The_admin_login_refuses_a_wrong_password_or_id()
     {
         Assert.True(DatabaseService.ValidateAdmin("admin", "12345"));

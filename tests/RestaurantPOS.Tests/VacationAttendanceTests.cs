@@ -91,6 +91,18 @@ public class VacationAttendanceTests : DatabaseTest
     }
 
     [Fact]
+    public void Committed_vacation_dates_are_read_back_as_used_and_planned()
+    {
+        var past = DateTime.Today.AddDays(-3);
+        var future = DateTime.Today.AddDays(3);
+
+        DatabaseService.CommitVacationDates(_ana.Id, new[] { past }, new[] { future });
+
+        Assert.Equal(new[] { past }, DatabaseService.GetUsedVacationDates(_ana.Id));
+        Assert.Equal(new[] { future }, DatabaseService.GetVacationPlanDates(_ana.Id));
+    }
+
+    [Fact]
     public void The_planned_vacation_overview_lists_active_employees_from_a_date_on()
     {
         var from = DateTime.Today.AddDays(5);

@@ -1,5 +1,6 @@
 using System.Data;
 using System.Globalization;
+using System.Security.Cryptography;
 using Microsoft.Data.Sqlite;
 using RestaurantPOS.Models;
 
@@ -37,7 +38,27 @@ ON CONFLICT(Key) DO UPDATE SET Value=excluded.Value;";
         var savedId = GetSetting("AdminId", "admin");
         var savedPassword = GetSetting("AdminPassword", "12345");
 
-        return id == savedId && password == savedPassword;
+        return id == savedId && VerifyPassword(password, savedPassword, password);
+    }
+
+    // A password is kept as PBKDF2 with a salt of its own: "PBKDF2$iterations$salt$hash"
+    public static string HashPassword(string password)
+    {
+        const int iterations = 100000;
+        byte[] salt = RandomNumberGenerator.GetBytes(16);
+        byte[] hash = Rfc2898DeriveBytes.Pbkdf2(password, salt, iterations, HashAlgorithmName.SHA256, 32);
+        return $"PBKDF2${iterations}${Convert.ToBase64String(salt)}${Convert.ToBase64String(hash)}";
+    }
+
+    // A value saved before passwords were kept this way is compared with the password in the form it was saved in:
+    // the admin password as typed, a POS user's as its unsalted SHA-256
+    public static bool VerifyPassword(string password, string stored, string earlierForm)
+    {
+        string[] parts = stored.Split('$');
+        if (parts.Length != 4 || parts[0] != "PBKDF2")
+            return stored == earlierForm;
+        byte[] hash = Rfc2898DeriveBytes.Pbkdf2(password, Convert.FromBase64String(parts[2]), int.Parse(parts[1], CultureInfo.InvariantCulture), HashAlgorithmName.SHA256, 32);
+        return CryptographicOperations.FixedTimeEquals(hash, Convert.FromBase64String(parts[3]));
     }
 
     public static double GetIvaPercent()

@@ -245,6 +245,21 @@ ORDER BY VacationDate;";
         connection.Open();
         using SqliteTransaction transaction = connection.BeginTransaction();
 
+        // The dates themselves, which the read methods query; attendance and plans below follow them
+        foreach (DateTime day in used.Concat(planned))
+        {
+            using SqliteCommand command = connection.CreateCommand();
+            command.Transaction = transaction;
+            command.CommandText = @"INSERT INTO EmployeeVacationDates(EmployeeId, VacationDate, CreatedAt)
+VALUES($eid,$date,$now)
+ON CONFLICT(EmployeeId, VacationDate) DO UPDATE SET
+    CreatedAt=excluded.CreatedAt;";
+            command.Parameters.AddWithValue("$eid", employeeId);
+            command.Parameters.AddWithValue("$date", day.ToString("yyyy-MM-dd"));
+            command.Parameters.AddWithValue("$now", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+            command.ExecuteNonQuery();
+        }
+
         foreach (DateTime day in used)
         {
             using SqliteCommand command = connection.CreateCommand();
