@@ -63,15 +63,16 @@ namespace RestaurantPOS
                     connection.Open();
 
                     var command = connection.CreateCommand();
-                    command.CommandText = "SELECT Role FROM Users WHERE Username = @username AND Password = @password AND IsActive = 1";
+                    command.CommandText = "SELECT Role, Password FROM Users WHERE Username = @username AND IsActive = 1";
                     command.Parameters.AddWithValue("@username", username);
-                    command.Parameters.AddWithValue("@password", HashPassword(password));
 
                     using (var reader = command.ExecuteReader())
                     {
-                        // If a record is found, the username and password are valid
-                        if (reader.Read())
+                        // If a record is found whose stored hash matches the password, the username and password are valid
+                        while (reader.Read())
                         {
+                            if (!RestaurantPOS.Services.DatabaseService.VerifyPassword(password, reader["Password"].ToString(), HashPassword(password)))
+                                continue;
                             // Retrieve the user's role if credentials are valid
                             userRole = reader["Role"].ToString();
                             return true;
@@ -89,7 +90,7 @@ namespace RestaurantPOS
             }
         }
 
-        // Hash the password to compare it with the stored hash
+        // The unsalted form passwords were stored in before, to recognise a password saved that way
         private string HashPassword(string password)
         {
             using (SHA256 sha256Hash = SHA256.Create())

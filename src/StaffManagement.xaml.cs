@@ -99,16 +99,17 @@ namespace RestaurantPOS
 							return;
                         }
 
+                        string password = NewPassword();
                         var command = new SQLiteCommand(
                        "INSERT INTO Users (StaffName, Username, Password, Role, Email, IsActive) VALUES (@staffName, @username, @password, @role, @email, 1)", connection);
                         command.Parameters.AddWithValue("@staffName", dialog.StaffName);
                         command.Parameters.AddWithValue("@username", dialog.Username);
-                        command.Parameters.AddWithValue("@password", HashPassword(dialog.Username + "123"));
+                        command.Parameters.AddWithValue("@password", HashPassword(password));
                         command.Parameters.AddWithValue("@role", dialog.Role); // The possible values are Admin, Manager, Staff
                         command.Parameters.AddWithValue("@email", dialog.Email);
                         command.ExecuteNonQuery();
 
-						POSMessageBoxOK.Show(RestaurantPOS.Resources.Strings.MsgNewUsernameAdded.Replace("_", dialog.Username) + ". " + RestaurantPOS.Resources.Strings.StrPassword + ": " + dialog.Username + "123");
+						POSMessageBoxOK.Show(RestaurantPOS.Resources.Strings.MsgNewUsernameAdded.Replace("_", dialog.Username) + ". " + RestaurantPOS.Resources.Strings.StrPassword + ": " + password);
 					}
                     // Refresh Data Grid
                     LoadStaffData();
@@ -148,6 +149,16 @@ namespace RestaurantPOS
                     using (var connection = new SQLiteConnection($"Data Source={dbPath};Version=3;"))
                     {
                         connection.Open();
+                        // Another user may not have the new username, as when adding one
+                        var checkCommand = connection.CreateCommand();
+                        checkCommand.CommandText = "SELECT CASE WHEN EXISTS (SELECT 1 FROM Users WHERE LOWER(Username) = LOWER(@username) AND Id != @id) THEN 1 ELSE 0 END";
+                        checkCommand.Parameters.AddWithValue("@username", dialog.Username);
+                        checkCommand.Parameters.AddWithValue("@id", selectedRow["Id"]);
+                        if (Convert.ToInt32(checkCommand.ExecuteScalar()) == 1)
+                        {
+                            POSMessageBoxOK.Show(RestaurantPOS.Resources.Strings.StrUsernameAlreadyExists.Replace("_", dialog.Username));
+                            return;
+                        }
                         // ===> EDIT/UPDATE USER COMMAND
                         var command = new SQLiteCommand(
                           "UPDATE Users SET StaffName = @staffName, Username = @username, Role = @role, Email = @email WHERE Id = @id", connection);
@@ -215,7 +226,7 @@ namespace RestaurantPOS
             if (selectedRow is DataRowView row)
             {
                 string username = row["Username"].ToString();
-                string newPassword = username + "123"; // Default reset password
+                string newPassword = NewPassword(); // A new random password, not one that the username gives away
                 txtMessage.Text = RestaurantPOS.Resources.Strings.MsgResetPasswordTo + " '" + newPassword + "'?";
 
                 // Show confirmation dialog and await user input
@@ -253,10 +264,13 @@ namespace RestaurantPOS
 		// ===> FUNCTION ==> ENCRYPT PASSWORD
 		private string HashPassword(string password)
         {
-            using (var sha256 = SHA256.Create())
-            {
-                return Convert.ToBase64String(sha256.ComputeHash(Encoding.UTF8.GetBytes(password)));
-            }
+            return RestaurantPOS.Services.DatabaseService.HashPassword(password);
+        }
+
+		// A password for a new user or a reset, given to the user once
+		private static string NewPassword()
+        {
+            return RandomNumberGenerator.GetString("abcdefghjkmnpqrstuvwxyzABCDEFGHJKLMNPQRSTUVWXYZ23456789", 10);
         }
     }
 }

@@ -46,7 +46,7 @@ namespace RestaurantPOS
                     conn.Open();
 
                     var cmd = new SQLiteCommand("UPDATE Users SET Password = @password WHERE Username = @username", conn);
-                    cmd.Parameters.AddWithValue("@password", HashPassword(newPasswordBox.Password));
+                    cmd.Parameters.AddWithValue("@password", RestaurantPOS.Services.DatabaseService.HashPassword(newPasswordBox.Password));
                     cmd.Parameters.AddWithValue("@username", username);
 
                     cmd.ExecuteNonQuery();
@@ -70,18 +70,19 @@ namespace RestaurantPOS
                 conn.Open();
 
                 var cmd = conn.CreateCommand();
-                cmd.CommandText = "SELECT IsActive FROM Users WHERE Username = @username AND Password = @password";
+                cmd.CommandText = "SELECT IsActive, Password FROM Users WHERE Username = @username";
                 cmd.Parameters.AddWithValue("@username", username);
-                cmd.Parameters.AddWithValue("@password", HashPassword(password));
 
                 using (var reader = cmd.ExecuteReader())
                 {
-                    if (reader.Read())
-                        return true;
+                    while (reader.Read())
+                        if (RestaurantPOS.Services.DatabaseService.VerifyPassword(password, reader["Password"].ToString(), HashPassword(password)))
+                            return true;
                 }
             }
             return false;
         }
+        // The unsalted form passwords were stored in before, to recognise a password saved that way
         private string HashPassword(string password)
         {
             using (SHA256 sha = SHA256.Create())

@@ -133,11 +133,7 @@ namespace RestaurantPOS
         }
         private static string HashPassword(string password)
         {
-            using (SHA256 sha = SHA256.Create())
-            {
-                byte[] bytes = sha.ComputeHash(Encoding.UTF8.GetBytes(password));
-                return Convert.ToBase64String(bytes);
-            }
+            return RestaurantPOS.Services.DatabaseService.HashPassword(password);
         }
     }
 }

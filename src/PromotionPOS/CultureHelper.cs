@@ -20,14 +20,15 @@ namespace RestaurantPOS
             {
                 culture.NumberFormat.DigitSubstitution = DigitShapes.None;
                 culture.NumberFormat.NativeDigits = new string[] { "0", "1", "2", "3", "4", "5", "6", "7", "8", "9" };
-
-                Thread.CurrentThread.CurrentCulture = culture;
-                Thread.CurrentThread.CurrentUICulture = culture;
-
-                FrameworkElement.LanguageProperty.OverrideMetadata(typeof(FrameworkElement),
-                    new FrameworkPropertyMetadata(
-                        XmlLanguage.GetLanguage(culture.IetfLanguageTag)));
             }
+
+            // Every language, left-to-right ones too, becomes the program's culture
+            Thread.CurrentThread.CurrentCulture = culture;
+            Thread.CurrentThread.CurrentUICulture = culture;
+
+            FrameworkElement.LanguageProperty.OverrideMetadata(typeof(FrameworkElement),
+                new FrameworkPropertyMetadata(
+                    XmlLanguage.GetLanguage(culture.IetfLanguageTag)));
         }
     }
 }

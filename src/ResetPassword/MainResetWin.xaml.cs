@@ -162,7 +162,7 @@ namespace RestaurantPOS.ResetPassword
                 {
                     conn.Open();
                     SQLiteCommand command = new SQLiteCommand("UPDATE Users SET Password = @password WHERE Username = @username", conn);
-                    command.Parameters.AddWithValue("@password", EmployeeProfile.HashPassword(newPasswordBox.Password));
+                    command.Parameters.AddWithValue("@password", RestaurantPOS.Services.DatabaseService.HashPassword(newPasswordBox.Password));
                     command.Parameters.AddWithValue("@username", verifiedUsername);
                     command.ExecuteNonQuery();
                 }

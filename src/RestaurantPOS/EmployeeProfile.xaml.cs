@@ -140,7 +140,7 @@ namespace RestaurantPOS
                     conn.Open();
                     string updateQuery = @"UPDATE Users SET Password = @password WHERE Username = @username";
                     SQLiteCommand updateCommand = new SQLiteCommand(updateQuery, conn);
-                    updateCommand.Parameters.AddWithValue("@password", HashPassword(this.newPasswordBox.Password));
+                    updateCommand.Parameters.AddWithValue("@password", RestaurantPOS.Services.DatabaseService.HashPassword(this.newPasswordBox.Password));
                     updateCommand.Parameters.AddWithValue("@username", username);
                     updateCommand.ExecuteNonQuery();
 
@@ -166,21 +166,22 @@ namespace RestaurantPOS
                 conn.Open();
 
                 SQLiteCommand command = conn.CreateCommand();
-                command.CommandText = "SELECT IsActive FROM Users WHERE Username = @username AND Password = @password";
+                command.CommandText = "SELECT IsActive, Password FROM Users WHERE Username = @username";
                 command.Parameters.AddWithValue("@username", username);
-                command.Parameters.AddWithValue("@password", HashPassword(password));
 
                 using (SQLiteDataReader reader = command.ExecuteReader())
                 {
-                    if (reader.Read())
+                    while (reader.Read())
                     {
-                        return true;
+                        if (RestaurantPOS.Services.DatabaseService.VerifyPassword(password, reader["Password"].ToString(), HashPassword(password)))
+                            return true;
                     }
                 }
             }
             return false;
         }
 
+        // The unsalted form passwords were stored in before, to recognise a password saved that way
         internal static string HashPassword(string password)
         {
             using (var sha256 = SHA256.Create())

@@ -39,12 +39,12 @@ namespace RestaurantPOS
                 case "Deep Orange": ApplyPrimaryColor("DeepOrange"); Settings.Default.TextColor = Colors.Black.ToString(); break;
                 case "Brown": ApplyPrimaryColor("Brown"); Settings.Default.TextColor = Colors.White.ToString(); break;
                 case "Amber": ApplyPrimaryColor("Amber"); Settings.Default.TextColor = Colors.Black.ToString(); break;
-                case "Gray": theme.SetPrimaryColor(Colors.Gray); Settings.Default.TextColor = Colors.White.ToString(); break;
+                case "Gray": theme.SetPrimaryColor(Colors.Gray); _paletteHelper.SetTheme(theme); Settings.Default.TextColor = Colors.White.ToString(); break;
                 case "Blue Grey": ApplyPrimaryColor("BlueGrey"); Settings.Default.TextColor = Colors.White.ToString(); break;
 
             }
             Settings.Default.Save();
-            _paletteHelper.SetTheme(theme);
+            // The other colours have set their theme already: setting this snapshot again would undo them
     }
 
     private static void ApplyPrimaryColor(string colorName)

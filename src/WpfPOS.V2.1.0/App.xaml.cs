@@ -2,7 +2,6 @@ using RestaurantPOS.Licensing;
 using RestaurantPOS.Services;
 using System.Windows;
 using Microsoft.Win32;
-using System.Globalization;
 
 namespace RestaurantPOS;
 
@@ -12,7 +11,6 @@ public partial class App : Application
     {
         string language = RestaurantPOS.Properties.Settings.Default.Language;
         CultureHelper.SetCulture(language);
-        CultureInfo.CurrentUICulture = new CultureInfo(language);
         POSTheme.ApplyColor(RestaurantPOS.Properties.Settings.Default.Color);
         POSTheme.ThemeBase();
 

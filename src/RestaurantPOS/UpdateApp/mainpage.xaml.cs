@@ -81,9 +81,10 @@ namespace RestaurantPOS.UpdateApp
                 }
                 Mouse.OverrideCursor = null;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                NavigationService?.Navigate(new MessagePage(Strings.StrYourSoftwareIsUpToDate + ".", Strings.BtnOk));
+                // The feed could not be read: say so, and not that the software is up to date
+                NavigationService?.Navigate(new MessagePage(Strings.StrFailed + ": " + ex.Message, Strings.BtnOk));
                 if (reader != null)
                 {
                     reader.Close();
