@@ -77,9 +77,9 @@ public partial class AdminWindow : Window
 
     private static void SetLanguageRadios(string language, RadioButton spanish, RadioButton korean)
     {
-        bool korean2 = string.Equals(language, "KO", StringComparison.OrdinalIgnoreCase);
-        korean.IsChecked = korean2;
-        spanish.IsChecked = !korean2;
+        bool isKorean = string.Equals(language, "KO", StringComparison.OrdinalIgnoreCase);
+        korean.IsChecked = isKorean;
+        spanish.IsChecked = !isKorean;
     }
 
     private static string GetSelectedTag(ComboBox combo, string fallback)
@@ -94,9 +94,9 @@ public partial class AdminWindow : Window
         // 저장된 설정값은 XAML 콤보박스의 Tag 값과 맞춘다.
         foreach (object item in combo.Items)
         {
-            if (item is ComboBoxItem combo2 && string.Equals(combo2.Tag?.ToString(), tag, StringComparison.OrdinalIgnoreCase))
+            if (item is ComboBoxItem comboItem && string.Equals(comboItem.Tag?.ToString(), tag, StringComparison.OrdinalIgnoreCase))
             {
-                combo.SelectedItem = combo2;
+                combo.SelectedItem = comboItem;
                 return;
             }
         }
