@@ -325,7 +325,7 @@ namespace RestaurantPOS
             terminationDate = terminationDate.Date;
 
             var dailyRate = employee.WeeklyPay / 7m;
-            var paydayOffset = (int)Math.Clamp(employee.WeeklyPayDay, 0, 6) - (int)terminationDate.DayOfWeek;
+            var paydayOffset = Math.Clamp(employee.WeeklyPayDay, 0, 6) - (int)terminationDate.DayOfWeek;
             while (paydayOffset < 0) paydayOffset += 7;
             var currentPayPeriodEnd = terminationDate.AddDays(paydayOffset);
             var currentPayPeriodStart = currentPayPeriodEnd.AddDays(-6);
@@ -362,7 +362,7 @@ namespace RestaurantPOS
             var vacationPay = dailyRate * vacationDaysPayable;
             var vacationPremium = vacationPay * 0.25m;
 
-            var serviceYears = (decimal)Math.Max(0, (terminationDate - employee.StartDate.Date).Days + 1) / 365.2425m;
+            var serviceYears = Math.Max(0, (terminationDate - employee.StartDate.Date).Days + 1) / 365.2425m;
             decimal seniorityPremium = 0m;
             if (serviceYears >= 15m)
             {
@@ -419,7 +419,7 @@ namespace RestaurantPOS
             var nextYearStart = startDate.AddYears(years + 1);
             if (currentYearStart <= endDate && nextYearStart > currentYearStart)
             {
-                var workedDays = (decimal)(endDate - currentYearStart).Days + 1m;
+                var workedDays = (endDate - currentYearStart).Days + 1m;
                 var yearDays = (decimal)(nextYearStart - currentYearStart).Days;
                 var ratio = Math.Min(1m, workedDays / yearDays);
                 days += GetVacationDaysForServiceYear(years + 1) * ratio;
