@@ -239,7 +239,7 @@ public partial class AdminWindow : Window
         if (isNew)
         {
             _posUserService.Create(name, pin);
-            userId = PosUserNameAlreadyUsed(name);
+            userId = FindNewestPosUserIdByName(name);
         }
         else
         {
@@ -267,7 +267,7 @@ public partial class AdminWindow : Window
     }
 
     /// <summary>Busca un usuario recién creado por su nombre.</summary>
-    private int PosUserNameAlreadyUsed(string name)
+    private int FindNewestPosUserIdByName(string name)
     {
         // Se busca por nombre exacto y, de haber varios con el mismo nombre,
         // se toma el de ID más alto (el recién insertado).
@@ -365,13 +365,13 @@ public partial class AdminWindow : Window
         EmployeeWeeklyPayText.Text = $"{_language.T("EmployeeWeeklyPay")}: {detail.WeeklyPay:N0} {_language.T("EmployeeOrdinary")} / {detail.ExtraWeeklyPay:N0} {_language.T("EmployeeExtra")}  |  {_language.T("EmployeeHourlyRate")}: {detail.HourlyRate:N2}";
         EmployeePayDayText.Text = $"{_language.T("EmployeePayDay")}: {PayrollHelper.PayDayLabel(detail.PayDayMode, detail.PayDay)}  |  {_language.T("EmployeePayCycle")}: {_language.T(detail.PayCycle)}";
         var period = PayrollHelper.PeriodFor(DateTime.Today, detail.PayCycle, detail.PayDayMode, detail.PayDay);
-        var today = _employeeService.PayrollPreview(detail, period.From, period.To);
-        var vacationPayDates = today.VacationDates.Any() ? today.VacationDates.Select(d => d.ToString("yyyy-MM-dd")).Take(8).Aggregate((a, b) => $"{a}, {b}") : "-";
+        var payroll = _employeeService.PayrollPreview(detail, period.From, period.To);
+        var vacationPayDates = payroll.VacationDates.Any() ? payroll.VacationDates.Select(d => d.ToString("yyyy-MM-dd")).Take(8).Aggregate((a, b) => $"{a}, {b}") : "-";
         EmployeePayrollPeriodText.Text = $"{_language.T("EmployeePayrollPeriod")}: {period.From:yyyy-MM-dd} ~ {period.To:yyyy-MM-dd}";
-        EmployeeDailyRateText.Text = $"{_language.T("EmployeeDailyRate")}: {today.DailyRate:N2}";
-        EmployeePayrollBaseText.Text = $"{_language.T("EmployeeWorkedHours")}: {today.Totals.Hours:N2} / {today.RequiredHours:N2}  |  {_language.T("EmployeePresentDays")}: {today.PresentDays:N2}  |  {_language.T("EmployeeAbsentDays")}: {today.AbsentDays:N2}  |  {_language.T("EmployeeBasePay")}: {today.BasePay:N0}";
-        EmployeeVacationPremiumText.Text = $"{_language.T("EmployeeVacationPay")}: {today.VacationPay:N0} ({vacationPayDates})  |  {_language.T("EmployeeExtra")}: {today.Totals.ExtraPay:N0}";
-        EmployeePayrollTotalText.Text = $"{_language.T("EmployeeEstimatedPayroll")}: {today.Total:N0}";
+        EmployeeDailyRateText.Text = $"{_language.T("EmployeeDailyRate")}: {payroll.DailyRate:N2}";
+        EmployeePayrollBaseText.Text = $"{_language.T("EmployeeWorkedHours")}: {payroll.Totals.Hours:N2} / {payroll.RequiredHours:N2}  |  {_language.T("EmployeePresentDays")}: {payroll.PresentDays:N2}  |  {_language.T("EmployeeAbsentDays")}: {payroll.AbsentDays:N2}  |  {_language.T("EmployeeBasePay")}: {payroll.BasePay:N0}";
+        EmployeeVacationPremiumText.Text = $"{_language.T("EmployeeVacationPay")}: {payroll.VacationPay:N0} ({vacationPayDates})  |  {_language.T("EmployeeExtra")}: {payroll.Totals.ExtraPay:N0}";
+        EmployeePayrollTotalText.Text = $"{_language.T("EmployeeEstimatedPayroll")}: {payroll.Total:N0}";
     }
 
     private void OpenEmployee(EmployeeListItem? employee, string mode)
@@ -537,8 +537,8 @@ public partial class AdminWindow : Window
     {
         var date = TerminationDatePicker.SelectedDate ?? DateTime.Today;
         var service = _employeeService;
-        var f = service.FiniquitoPreview(employee, date);
-        TerminationGrandTotalText.Text = $"{f.GrandTotal:N0}";
+        var finiquito = service.FiniquitoPreview(employee, date);
+        TerminationGrandTotalText.Text = $"{finiquito.GrandTotal:N0}";
     }
 
     private void TerminationDetail_Click(object sender, RoutedEventArgs e)
@@ -547,21 +547,21 @@ public partial class AdminWindow : Window
         var employee = _employeeService.GetById(_terminationEmployee.Id);
         var date = TerminationDatePicker.SelectedDate ?? DateTime.Today;
         var service = _employeeService;
-        var f = service.FiniquitoPreview(employee, date);
+        var finiquito = service.FiniquitoPreview(employee, date);
         var scheduleDays = employee.WorkSchedule == "Weekly" ? employee.WeeklyWorkDays : employee.CustomPayCycleDays;
         var detailText =
 $@"{_language.T("FiniquitoTitle")}
 {employee.Name}  |  {_language.T("EmployeeStatus")}: {_language.T(employee.Status)}
 {_language.T("StartDateLabel")}: {employee.StartDate:yyyy-MM-dd}   {_language.T("EndDateLabel")}: {date:yyyy-MM-dd}
-{_language.T("YearsOfService")}: {service.YearsOfService(employee, date)}   {_language.T("AccruedVacation")}: {f.AccruedDays:N1}
-{_language.T("VacationUnused")}: {f.VacationDays:N1} {_language.T("VacationDaysUnit")} × {f.DailyRate:N2} = {f.VacationPay:N0}
-{_language.T("BeforeLawBenefit")}: {_language.T("Severance")} {f.SeverancePay:N0} / {_language.T("Preaviso")} {f.NoticePay:N0}
-{_language.T("BenefitOver260")}: {f.FiniquitoTotal - f.NoticePay - f.SeverancePay:N0}
-{_language.T("WeeklySalary")}: {employee.GrossWeeklyPay:N0}  /  {_language.T("DailyRate")}: {f.DailyRate:N2}
-{_language.T("PendingWage")}: {DateForCalculation(employee, date)} ~ {date:yyyy-MM-dd} = {f.PendingWageDays:N2} {_language.T("Days")}, {f.PendingWagePay:N0}
+{_language.T("YearsOfService")}: {service.YearsOfService(employee, date)}   {_language.T("AccruedVacation")}: {finiquito.AccruedDays:N1}
+{_language.T("VacationUnused")}: {finiquito.VacationDays:N1} {_language.T("VacationDaysUnit")} × {finiquito.DailyRate:N2} = {finiquito.VacationPay:N0}
+{_language.T("BeforeLawBenefit")}: {_language.T("Severance")} {finiquito.SeverancePay:N0} / {_language.T("Preaviso")} {finiquito.NoticePay:N0}
+{_language.T("BenefitOver260")}: {finiquito.FiniquitoTotal - finiquito.NoticePay - finiquito.SeverancePay:N0}
+{_language.T("WeeklySalary")}: {employee.GrossWeeklyPay:N0}  /  {_language.T("DailyRate")}: {finiquito.DailyRate:N2}
+{_language.T("PendingWage")}: {DateForCalculation(employee, date)} ~ {date:yyyy-MM-dd} = {finiquito.PendingWageDays:N2} {_language.T("Days")}, {finiquito.PendingWagePay:N0}
 
-{_language.T("FiniquitoTotal")}: {f.FiniquitoTotal:N0}
-{_language.T("GrandTotal")}: {f.GrandTotal:N0}";
+{_language.T("FiniquitoTotal")}: {finiquito.FiniquitoTotal:N0}
+{_language.T("GrandTotal")}: {finiquito.GrandTotal:N0}";
         var window = new TextViewWindow($"{_language.T("TerminationDetail")} - {employee.Name}", detailText) { Owner = this };
         window.ShowDialog();
     }
@@ -572,9 +572,9 @@ $@"{_language.T("FiniquitoTitle")}
         var employee = _employeeService.GetById(_terminationEmployee.Id);
         var date = TerminationDatePicker.SelectedDate ?? DateTime.Today;
         var service = _employeeService;
-        var f = service.FiniquitoPreview(employee, date);
+        var finiquito = service.FiniquitoPreview(employee, date);
         var labor = service.LaborInfo();
-        var doc = TerminationDocumentService.Body(employee, labor, f, date, _language);
+        var doc = TerminationDocumentService.Body(employee, labor, finiquito, date, _language);
         var window = new TerminationDocumentWindow(employee.Id, doc, _language) { Owner = this };
         if (window.ShowDialog() == true)
         {
@@ -594,9 +594,9 @@ $@"{_language.T("FiniquitoTitle")}
         var employee = _employeeService.GetById(_terminationEmployee.Id);
         var date = TerminationDatePicker.SelectedDate ?? DateTime.Today;
         var service = _employeeService;
-        var f = service.FiniquitoPreview(employee, date);
+        var finiquito = service.FiniquitoPreview(employee, date);
         var labor = service.LaborInfo();
-        var doc = TerminationDocumentService.Body(employee, labor, f, date, _language);
+        var doc = TerminationDocumentService.Body(employee, labor, finiquito, date, _language);
         var window = new TerminationDocumentWindow(employee.Id, doc, _language) { Owner = this };
         if (window.ShowDialog() != true) return;
         if (MessageBox.Show(_language.T("ConfirmTermination"), _language.T("EmployeeManagement"), MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.Yes) return;
