@@ -123,7 +123,6 @@ namespace RestaurantPOS
                     {
                         while (reader.Read())
                         {
-                            decimal Discount = Convert.ToDecimal(reader["TotalDiscount"]);
                             invoices.Add(new PayLaterOrders
                             {
                                 Id = Convert.ToInt32(reader["Id"]),
@@ -271,12 +270,12 @@ namespace RestaurantPOS
                                   FROM OrderItems 
                                   WHERE date(CreatedAt) BETWEEN @startDate AND @endDate AND IsCounted = 1;";
 
-                    var reader2 = cmd.ExecuteReader();
-                    if (reader2.Read())
+                    var totalsReader = cmd.ExecuteReader();
+                    if (totalsReader.Read())
                     {
-                        int orderCount = (reader2["TotalOrders"] != DBNull.Value) ? Convert.ToInt32(reader2["TotalOrders"]) : 0;
-                        int totalSoldItems = (reader2["TotalSoldItems"] != DBNull.Value) ? Convert.ToInt32(reader2["TotalSoldItems"]) : 0;
-                        decimal totalRevenue = (reader2["TotalRevenue"] != DBNull.Value) ? Convert.ToDecimal(reader2["TotalRevenue"]) : 0;
+                        int orderCount = (totalsReader["TotalOrders"] != DBNull.Value) ? Convert.ToInt32(totalsReader["TotalOrders"]) : 0;
+                        int totalSoldItems = (totalsReader["TotalSoldItems"] != DBNull.Value) ? Convert.ToInt32(totalsReader["TotalSoldItems"]) : 0;
+                        decimal totalRevenue = (totalsReader["TotalRevenue"] != DBNull.Value) ? Convert.ToDecimal(totalsReader["TotalRevenue"]) : 0;
 
                         // Display totals
                         txtTotalSales.Text = MainWindow.currency + " " + totalRevenue.ToString("N2");
@@ -505,11 +504,11 @@ namespace RestaurantPOS
             using (var conn = new SQLiteConnection("Data Source=" + dbFile + ";Version=3;"))
             {
                 conn.Open();
-                var cmd5 = conn.CreateCommand();
-                string sql3 = "SELECT *, UnitPrice * Quantity As Total FROM OrderItems WHERE OrderId = @orderId;";
-                cmd5.CommandText = sql3;
-                cmd5.Parameters.AddWithValue("@orderId", ordersId);
-                using (var reader = cmd5.ExecuteReader())
+                var cmd = conn.CreateCommand();
+                string sql = "SELECT *, UnitPrice * Quantity As Total FROM OrderItems WHERE OrderId = @orderId;";
+                cmd.CommandText = sql;
+                cmd.Parameters.AddWithValue("@orderId", ordersId);
+                using (var reader = cmd.ExecuteReader())
                 {
                     while (reader.Read())
                     {
@@ -661,7 +660,7 @@ namespace RestaurantPOS
                 {
                     conn.Open();
 
-                    using (var cmd5 = new SQLiteCommand(@"
+                    using (var cmd = new SQLiteCommand(@"
                     SELECT 
                         strftime('%Y-%m', o.CreatedAt) AS MonthYear,
                         strftime('%Y', o.CreatedAt) AS Year,
@@ -691,10 +690,10 @@ namespace RestaurantPOS
                     GROUP BY strftime('%Y-%m', o.CreatedAt)
                     ORDER BY Year, MonthNumber;", conn))
                     {
-                        cmd5.Parameters.AddWithValue("@StartDate", startDate.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
-                        cmd5.Parameters.AddWithValue("@EndDate", endDate.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+                        cmd.Parameters.AddWithValue("@StartDate", startDate.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+                        cmd.Parameters.AddWithValue("@EndDate", endDate.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
 
-                        using (SQLiteDataReader reader = cmd5.ExecuteReader())
+                        using (SQLiteDataReader reader = cmd.ExecuteReader())
                         {
                             while (reader.Read())
                             {
