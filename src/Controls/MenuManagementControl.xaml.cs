@@ -322,8 +322,6 @@ namespace RestaurantPOS
 
         private void DataGrid_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            var dataGrid = sender as DataGrid;
-
             // Prevent this handler from interfering with button clicks
             if (IsClickOnButton(e.OriginalSource))
                 return;
