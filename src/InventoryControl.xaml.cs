@@ -29,8 +29,8 @@ namespace RestaurantPOS
         private readonly List<MenuItem> inventoryItems = new List<MenuItem>();
         public event EventHandler ItemChanged;
 
-        private string _Item { get; set; }
-        private int _Id { get; set; }
+        private string SelectedItemName { get; set; }
+        private int SelectedItemId { get; set; }
 
         public InventoryControl()
         {
@@ -319,15 +319,13 @@ namespace RestaurantPOS
                 Padding = new Thickness(0, 10, 0, 10),
             };
 
-            Grid grid = new Grid
+            return new Grid
             {
                 RowDefinitions = { new RowDefinition { Height = GridLength.Auto } },
                 ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(295) } },
                 Children = { textBlock }
 
             };
-
-            return grid;
         }
 
         // Method to handle update inventory button click
@@ -372,7 +370,7 @@ namespace RestaurantPOS
         private void UpdateItem(object sender, RoutedEventArgs e)
         {
             // Perform any other necessary logic/update to the database here...
-            if (!string.IsNullOrEmpty(_Item) && !string.IsNullOrEmpty(txtUpdateItems.Text))
+            if (!string.IsNullOrEmpty(SelectedItemName) && !string.IsNullOrEmpty(txtUpdateItems.Text))
             {
                 string databaseFile = MainWindow.DatabaseFile;
 
@@ -382,7 +380,7 @@ namespace RestaurantPOS
                     var command = connection.CreateCommand();
                     command.CommandText = "UPDATE MenuItems SET Stock = @stock WHERE Id = @id";
                     command.Parameters.AddWithValue("@stock", int.Parse(txtUpdateItems.Text));
-                    command.Parameters.AddWithValue("@id", _Id);
+                    command.Parameters.AddWithValue("@id", SelectedItemId);
                     command.ExecuteNonQuery();
                 }
                 // Reload inventory/update UI if necessary
@@ -400,8 +398,8 @@ namespace RestaurantPOS
         {
             if (inventoryDataGrid.SelectedItem is MenuItem selectedItem)
             {
-                _Id = selectedItem.Id;
-                _Item = selectedItem.Name;
+                SelectedItemId = selectedItem.Id;
+                SelectedItemName = selectedItem.Name;
 
                 blockUpdateItems.Inlines.Clear();
                 // Replace underscore with selectedItem.Name
