@@ -171,7 +171,7 @@ public partial class CustomersControl : UserControl
         MainSnackbar.MessageQueue.Enqueue(Strings.StrChangesSavedSuccessfully);
     }
 
-    private void inventoryDataGrid_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+    private void customersGrid_PreviewMouseDown(object sender, MouseButtonEventArgs e)
     {
         // To clear the select item from the DataGrid when clicked outside of it.
         DataGrid dataGrid = sender as DataGrid;
@@ -246,8 +246,6 @@ public partial class CustomersControl : UserControl
     }
     private void DataGrid_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e) // Fix DataGrid row selection issue
     {
-        var dataGrid = (DataGrid)sender;
-
         if (IsClickOnButton(e.OriginalSource)) return;
 
         if (e.ClickCount != 2)
