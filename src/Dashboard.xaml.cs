@@ -221,7 +221,7 @@ public partial class Dashboard : UserControl
             else MonthlyChart();
         }
     }
-    private void Button_Click(object sender, RoutedEventArgs e)
+    private void Refresh_Click(object sender, RoutedEventArgs e)
     {
         OverView();
     }
