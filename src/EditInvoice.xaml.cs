@@ -14,14 +14,14 @@ namespace RestaurantPOS
         ReportsControl reportControl;
         int Id {  get; set; }
         string Status { get; set; }
-        List<OrderItem> dataItem { get; set; }
+        List<OrderItem> orderItems { get; set; }
 
-        public EditInvoice(ReportsControl reportControl, int id, List<OrderItem> dataItem, string status)
+        public EditInvoice(ReportsControl reportControl, int id, List<OrderItem> orderItems, string status)
         {
             InitializeComponent();
             this.reportControl = reportControl;
             Id = id;
-            this.dataItem = dataItem;
+            this.orderItems = orderItems;
             Status = status;
             if (System.Globalization.CultureInfo.CurrentUICulture.TextInfo.IsRightToLeft)
             {
@@ -85,7 +85,7 @@ namespace RestaurantPOS
                 {
                     try
                     {
-                        foreach (var item in this.dataItem)
+                        foreach (var item in this.orderItems)
                         {
                             using (var cmd = new SQLiteCommand("UPDATE MenuItems SET Stock = Stock - @AddStock WHERE Id = @Id", conn))
                             {
