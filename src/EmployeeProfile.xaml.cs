@@ -74,9 +74,7 @@ namespace RestaurantPOS
                 return;
             }
 
-            string enteredUsername = this.UserName;
-
-            VerifyPassword.VerifyWindow verifyDialog = new VerifyPassword.VerifyWindow(enteredUsername)
+            VerifyPassword.VerifyWindow verifyDialog = new VerifyPassword.VerifyWindow(this.UserName)
             {
                 Owner = this
             };
