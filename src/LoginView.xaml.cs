@@ -13,12 +13,12 @@ namespace RestaurantPOS
 {
     public partial class LoginView : UserControl
     {
-        private MainWindow m;
+        private MainWindow mainWindow;
 
-        public LoginView(MainWindow m)
+        public LoginView(MainWindow mainWindow)
         {
             InitializeComponent();
-            this.m = m;
+            this.mainWindow = mainWindow;
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -39,7 +39,7 @@ namespace RestaurantPOS
 
             if (ValidateLogin(username, password, out userRole))
             {
-                m.OnLoginSuccess(username, userRole);
+                mainWindow.OnLoginSuccess(username, userRole);
 
                 // This method is used to check whether the application has a valid license or not...
                 BuyNow();
@@ -120,8 +120,8 @@ namespace RestaurantPOS
         }
         private void ForgotPassword_Click(object sender, RoutedEventArgs e)
         {
-            MainResetWin main = new MainResetWin();
-            main.Show();
+            MainResetWin resetWindow = new MainResetWin();
+            resetWindow.Show();
         }
         private void UpdateDBStructure_Click(object sender, RoutedEventArgs e)
         {
