@@ -24,9 +24,9 @@ namespace RestaurantPOS
         }
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            HeaderBarControl joints = new HeaderBarControl(mw, userName);
-            Grid.SetRow(joints, 0);
-            MainGrid.Children.Add(joints);
+            HeaderBarControl headerBar = new HeaderBarControl(mw, userName);
+            Grid.SetRow(headerBar, 0);
+            MainGrid.Children.Add(headerBar);
 
             
 
@@ -165,7 +165,7 @@ namespace RestaurantPOS
                 };
                 adminsettings.RestaurantNameChanged += (s, r) =>
                 {
-                    joints.UpdateRestaurantName();
+                    headerBar.UpdateRestaurantName();
                 };
                 adminsettings.CurrencyChanged += (s, r) =>
                 {

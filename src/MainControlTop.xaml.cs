@@ -30,9 +30,9 @@ namespace RestaurantPOS
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             this.Content = MainGrid;
-            HeaderBarControl joints = new HeaderBarControl(mw, userName);
-            Grid.SetRow(joints, 0);
-            MainGrid.Children.Add(joints);
+            HeaderBarControl headerBar = new HeaderBarControl(mw, userName);
+            Grid.SetRow(headerBar, 0);
+            MainGrid.Children.Add(headerBar);
 
             for (int i = MainGrid.Children.Count - 1; i >= 0; i--)
             {
@@ -239,7 +239,7 @@ namespace RestaurantPOS
                 };
                 adminsettings.RestaurantNameChanged += (s, r) =>
                 {
-                    joints.UpdateRestaurantName();
+                    headerBar.UpdateRestaurantName();
                 };
                 adminsettings.CurrencyChanged += (s, r) =>
                 {
