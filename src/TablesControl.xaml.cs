@@ -100,41 +100,41 @@ namespace RestaurantPOS
                 var table = tables.LastOrDefault(entry => entry.TableNumber == t);
                 if (table == null || tables.Count == 0)
                 {
-                    TableItem foodCardItem = new TableItem(t);
-                    foodCardItem.tbTableNumber.Text = t.ToString("00");
-                    foodCardItem.tbIsAvailable.Text = Strings.StrAvailable;
-                    foodCardItem.tbReservedTo.Text = string.Empty;
-                    foodCardItem.Hyperlink_PayNow.Height = 0;
-                    foodCardItem.Hyperlink_EditTable.Visibility = Visibility.Collapsed;
-                    foodCardItem.BookTable += bookTable;
-                    foodCardItem.ReleaseTable += ReleaseTable;
-                    foodCardItem.ChangeTable += ChangeTableNumber;
-                    foodCardItem.SnackbarMessage += (s) => ShowSnackbar(s, 3000);
-                    GridTableItems.Children.Add(foodCardItem);
+                    TableItem tableItem = new TableItem(t);
+                    tableItem.tbTableNumber.Text = t.ToString("00");
+                    tableItem.tbIsAvailable.Text = Strings.StrAvailable;
+                    tableItem.tbReservedTo.Text = string.Empty;
+                    tableItem.Hyperlink_PayNow.Height = 0;
+                    tableItem.Hyperlink_EditTable.Visibility = Visibility.Collapsed;
+                    tableItem.BookTable += bookTable;
+                    tableItem.ReleaseTable += ReleaseTable;
+                    tableItem.ChangeTable += ChangeTableNumber;
+                    tableItem.SnackbarMessage += (s) => ShowSnackbar(s, 3000);
+                    GridTableItems.Children.Add(tableItem);
 
                 }
                 else
                 {
-                    TableItem foodCardItem = new TableItem(table.Id);
-                    foodCardItem.tbTableNumber.Text = t.ToString("00");
-                    if (table.Availability.ToString() == "No")
+                    TableItem tableItem = new TableItem(table.Id);
+                    tableItem.tbTableNumber.Text = t.ToString("00");
+                    if (table.Availability == "No")
                     {
-                        foodCardItem.tbIsAvailable.Text = Strings.StrOccupied + ": " + Strings.StrOrderNumber + " " + table.OrderNumber;
-                        foodCardItem.tbReservedTo.Text = (table.GuestName)?.ToString() ?? string.Empty;
-                        foodCardItem.tbIsAvailable.Foreground = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFromString("#8E0038");
-                        foodCardItem.borderBackground.Background = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFromString("#8E0038");
+                        tableItem.tbIsAvailable.Text = Strings.StrOccupied + ": " + Strings.StrOrderNumber + " " + table.OrderNumber;
+                        tableItem.tbReservedTo.Text = table.GuestName ?? string.Empty;
+                        tableItem.tbIsAvailable.Foreground = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFromString("#8E0038");
+                        tableItem.borderBackground.Background = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFromString("#8E0038");
                     }
                     else
                     {
-                        foodCardItem.Hyperlink_PayNow.Height = 0;
-                        foodCardItem.Hyperlink_EditTable.Visibility = Visibility.Collapsed;
-                        foodCardItem.SnackbarMessage += (s) => ShowSnackbar(s, 3000);
+                        tableItem.Hyperlink_PayNow.Height = 0;
+                        tableItem.Hyperlink_EditTable.Visibility = Visibility.Collapsed;
+                        tableItem.SnackbarMessage += (s) => ShowSnackbar(s, 3000);
                     }
-                    foodCardItem.BookTable += bookTable;
-                    foodCardItem.ReleaseTable += ReleaseTable;
-                    foodCardItem.ChangeTable += ChangeTableNumber;
-                    foodCardItem.SnackbarMessage += (s) => ShowSnackbar(s, 3000);
-                    GridTableItems.Children.Add(foodCardItem);
+                    tableItem.BookTable += bookTable;
+                    tableItem.ReleaseTable += ReleaseTable;
+                    tableItem.ChangeTable += ChangeTableNumber;
+                    tableItem.SnackbarMessage += (s) => ShowSnackbar(s, 3000);
+                    GridTableItems.Children.Add(tableItem);
                 }
             }
         }
@@ -231,8 +231,7 @@ namespace RestaurantPOS
 
             if (result == true)
             {
-                int tableId = e.TableNumber;
-                BookTable?.Invoke(this, new IdEventArgs(tableId));
+                BookTable?.Invoke(this, new IdEventArgs(e.TableNumber));
                 GoToPOSRequested?.Invoke(this, EventArgs.Empty);
             }
         }
