@@ -81,8 +81,8 @@ namespace RestaurantPOS
 				{
 					while (reader.Read())
 					{
-						var isUnpaid = reader["PaymentStatus"].ToString();
-						if(isUnpaid == RestaurantPOS.Resources.Strings.StrPaid)
+						var status = reader["PaymentStatus"].ToString();
+						if(status == RestaurantPOS.Resources.Strings.StrPaid)
 						{
 							paymentStatus =  true;
 						}
