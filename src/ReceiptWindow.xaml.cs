@@ -105,19 +105,19 @@ namespace RestaurantPOS
 
                 command.CommandText = "SELECT OrderId, MenuItemName, Quantity, UnitPrice, Note from OrderItems WHERE OrderId = @id;";
 
-                using (SQLiteDataReader reader2 = command.ExecuteReader())
+                using (SQLiteDataReader itemReader = command.ExecuteReader())
                 {
 
-                    while (reader2.Read())
+                    while (itemReader.Read())
                     {
                         orderItems.Add(new OrderItems
                         {
 
-                            OrderId = Convert.ToInt32(reader2["OrderId"]),
-                            Item = reader2["MenuItemName"].ToString(),
-                            Quantity = Convert.ToInt32(reader2["Quantity"]),
-                            UnitPrice = Convert.ToDecimal(reader2["UnitPrice"]),
-                            Note = reader2["Note"].ToString()
+                            OrderId = Convert.ToInt32(itemReader["OrderId"]),
+                            Item = itemReader["MenuItemName"].ToString(),
+                            Quantity = Convert.ToInt32(itemReader["Quantity"]),
+                            UnitPrice = Convert.ToDecimal(itemReader["UnitPrice"]),
+                            Note = itemReader["Note"].ToString()
                         });
                     }
 
