@@ -761,7 +761,7 @@ namespace RestaurantPOS
                         RestockDineIn();
                         POSControl.isDineInOrderActive = true;
                         POSControl.dineIn_OrderNo = dineInOrderNumber;
-                        // Give POSControl2 the Table Number
+                        // Give POSControl the Table Number
                         DineInChanged?.Invoke(this, EventArgs.Empty);
                         GoToPOSRequested?.Invoke(this, EventArgs.Empty);
                         // After transfering, set the selected PayLater Order to invoice ID. This will eventually update the same order after transfering it.
