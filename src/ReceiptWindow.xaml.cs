@@ -325,7 +325,7 @@ namespace RestaurantPOS
         {
             try
             {
-                if (decimal.TryParse(txtDiscount.Text.ToString(), out decimal discountRate) && discountRate >= 0 && discountRate <= 100)
+                if (decimal.TryParse(txtDiscount.Text, out decimal discountRate) && discountRate >= 0 && discountRate <= 100)
                 {
                     decimal discountAmount = GrandTotal * (discountRate / 100);
                     decimal totalExcludeTax = GrandTotal - discountAmount;
@@ -368,7 +368,7 @@ namespace RestaurantPOS
         {
             try
             {
-                if (decimal.TryParse(txtTip.Text.ToString(), out decimal orderTip) && orderTip >= 0)
+                if (decimal.TryParse(txtTip.Text, out decimal orderTip) && orderTip >= 0)
                 {
                     Tip.Text = String.Format("{0:0.00}", orderTip);
                 }
