@@ -309,7 +309,7 @@ namespace RestaurantPOS
             e.Handled = regex.IsMatch(e.Text);
         }
 
-        private void NumberValidationTextBoxWidthDecimal(object sender, TextCompositionEventArgs e)
+        private void NumberValidationTextBoxWithDecimal(object sender, TextCompositionEventArgs e)
         {
             Regex regex = new Regex(@"^[.][0-9]{0,4}$|^[0-9]*[.]{0,1}[0-9]{0,4}$");
             e.Handled = !regex.IsMatch(((TextBox)sender).Text.Insert(((TextBox)sender).SelectionStart, e.Text));
