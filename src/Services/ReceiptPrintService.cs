@@ -31,14 +31,14 @@ public static class ReceiptPrintService
             ReceiptSettings receipt = DatabaseService.LoadReceiptSettings();
             List<OrderItem> list = items?.Where(x => x.Quantity > 0).ToList() ?? new List<OrderItem>();
 
-            decimal ivaPercent = (decimal)DatabaseService.GetIvaPercent() / 100m;
+            decimal ivaRate = (decimal)DatabaseService.GetIvaPercent() / 100m;
             decimal subtotal = payment.BaseAmount;
             decimal ivaContained = list
                 .Where(x => x.IvaApplicable)
                 .Sum(x => x.Total);
             decimal nonTaxedSales = Math.Max(0, subtotal - ivaContained);
-            decimal taxedNet = ivaPercent > 0
-                ? ivaContained / (1m + ivaPercent)
+            decimal taxedNet = ivaRate > 0
+                ? ivaContained / (1m + ivaRate)
                 : ivaContained;
             decimal taxableBase = nonTaxedSales + taxedNet;
             decimal iva = ivaContained - taxedNet;
@@ -234,11 +234,11 @@ public static class ReceiptPrintService
     private static string Header3() =>
         $"{Fit("ARTICULO", 25),-25}{"CANT",5}{"IMPORTE",12}";
 
-    private static string Item4(string n, decimal r, int q, decimal p) =>
-        $"{FitDisplay(n, 20)}{r,7:N0}{q,5}{p,10:N0}";
+    private static string Item4(string name, decimal unitPrice, int quantity, decimal total) =>
+        $"{FitDisplay(name, 20)}{unitPrice,7:N0}{quantity,5}{total,10:N0}";
 
-    private static string Item3(string n, int q, decimal p) =>
-        $"{FitDisplay(n, 25)}{q,5}{p,12:N0}";
+    private static string Item3(string name, int quantity, decimal total) =>
+        $"{FitDisplay(name, 25)}{quantity,5}{total,12:N0}";
 
     private static string SpanishPaymentMethod(string value) =>
         value
@@ -348,8 +348,8 @@ public static class ReceiptPrintService
             for (int y = 0; y < rasterHeight; y++)
                 for (int x = 0; x < width; x++)
                 {
-                    int o = y * stride + x * 4;
-                    bool dark = (pixels[o] + pixels[o+1] + pixels[o+2]) / 3 < 160;
+                    int offset = y * stride + x * 4;
+                    bool dark = (pixels[offset] + pixels[offset+1] + pixels[offset+2]) / 3 < 160;
                     if (dark) raster[y * xBytes + x / 8] |= (byte)(0x80 >> (x % 8));
                 }
             Cmd(0x1D, 0x76, 0x30, 0x00, (byte)(xBytes & 0xFF), (byte)(xBytes >> 8), (byte)(rasterHeight & 0xFF), (byte)(rasterHeight >> 8));
