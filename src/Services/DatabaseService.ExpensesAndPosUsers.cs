@@ -245,8 +245,8 @@ ORDER BY TerminationDate DESC, Id DESC;";
             cmd.Parameters.AddWithValue("$f", t.Frequency ?? "MONTHLY");
             cmd.Parameters.AddWithValue("$a", Convert.ToDouble(t.DefaultAmount));
             cmd.Parameters.AddWithValue("$active", t.IsActive ? 1 : 0);
-            var obj = cmd.ExecuteScalar();
-            if (t.Id <= 0 && obj != null) t.Id = Convert.ToInt64(obj);
+            var insertedId = cmd.ExecuteScalar();
+            if (t.Id <= 0 && insertedId != null) t.Id = Convert.ToInt64(insertedId);
         }
         tx.Commit();
     }

@@ -27,9 +27,9 @@ namespace RestaurantPOS.Services
                 using var ins = c.CreateCommand(); ins.CommandText="INSERT INTO PosUsers(Name,Pin,IsActive,EmployeeId) VALUES($n,$p,$a,$eid);"; ins.Parameters.AddWithValue("$n", e.Name.Trim()); ins.Parameters.AddWithValue("$p", pin); ins.Parameters.AddWithValue("$a", e.IsActive ? 1 : 0); ins.Parameters.AddWithValue("$eid", e.Id); ins.ExecuteNonQuery();
             }
             var valid = employees.Where(x=>x.Id>0).Select(x=>x.Id).ToHashSet();
-            using var del = c.CreateCommand(); del.CommandText="SELECT Id,EmployeeId FROM PosUsers WHERE EmployeeId IS NOT NULL;"; var ids=new System.Collections.Generic.List<long>();
-            using (var r=del.ExecuteReader()) while (r.Read()) if (!valid.Contains(r.GetInt64(1))) ids.Add(r.GetInt64(0));
-            foreach(var id in ids){ using var q=c.CreateCommand(); q.CommandText="UPDATE PosUsers SET IsActive=0 WHERE Id=$id;"; q.Parameters.AddWithValue("$id",id); q.ExecuteNonQuery(); }
+            using var linked = c.CreateCommand(); linked.CommandText="SELECT Id,EmployeeId FROM PosUsers WHERE EmployeeId IS NOT NULL;"; var ids=new System.Collections.Generic.List<long>();
+            using (var r=linked.ExecuteReader()) while (r.Read()) if (!valid.Contains(r.GetInt64(1))) ids.Add(r.GetInt64(0));
+            foreach(var id in ids){ using var deactivate=c.CreateCommand(); deactivate.CommandText="UPDATE PosUsers SET IsActive=0 WHERE Id=$id;"; deactivate.Parameters.AddWithValue("$id",id); deactivate.ExecuteNonQuery(); }
         }
         private static bool PosPinExists(SqliteConnection connection, string pin)
         {
@@ -350,11 +350,11 @@ VALUES($paymentId, $name, $category, $quantity, $unitPrice, $lineTotal);";
             if (File.Exists(DatabasePath))
             {
                 if (File.Exists(preRestore)) File.Delete(preRestore);
-                using var source2 = new SqliteConnection(ConnectionString);
-                source2.Open();
+                using var current = new SqliteConnection(ConnectionString);
+                current.Open();
                 using var dest = new SqliteConnection("Data Source=" + preRestore);
                 dest.Open();
-                source2.BackupDatabase(dest);
+                current.BackupDatabase(dest);
             }
             // Pooled connections keep the files open, which Windows refuses to overwrite
             SqliteConnection.ClearAllPools();
