@@ -106,8 +106,7 @@ namespace RestaurantPOS
                     data = data.Replace("xxxxxx", "\n" + Properties.Settings.Default.VATNo);
                 else
                     data = data.Replace("xxxxxx", "");
-                BitmapImage code = GenerateQR.Generate(data, 20);
-                QrImage.Source = code;
+                QrImage.Source = GenerateQR.Generate(data, 20);
             }
             else
             {
@@ -137,20 +136,20 @@ namespace RestaurantPOS
             {
                 var unitTotal = item.Quantity * item.UnitPrice;
 
-                var notes = string.IsNullOrEmpty(item.ItemNotes) ? $"{item.ItemName} @ {item.UnitPrice:0.00}" : $"{item.ItemName} @ {item.UnitPrice:0.00}\n{item.ItemNotes}";
-                var row1Panel = CreateTableRow(item.Quantity.ToString(), notes, $"{unitTotal:0.00}");
+                var itemText = string.IsNullOrEmpty(item.ItemNotes) ? $"{item.ItemName} @ {item.UnitPrice:0.00}" : $"{item.ItemName} @ {item.UnitPrice:0.00}\n{item.ItemNotes}";
+                var rowPanel = CreateTableRow(item.Quantity.ToString(), itemText, $"{unitTotal:0.00}");
 
-                tableStackPanel.Children.Add(row1Panel);
+                tableStackPanel.Children.Add(rowPanel);
             }
 
             // Add the StackPanel to the Grid
             Grid.SetRow(tableStackPanel, 2);
-            GridInvoice2.Children.Add(tableStackPanel);
+            GridInvoiceContent.Children.Add(tableStackPanel);
         }
 
         private StackPanel CreateTableRow(string col1, string col2, string col3, bool isHeader = false)
         {
-            var columnsPanel = new StackPanel
+            return new StackPanel
             {
                 Orientation = Orientation.Horizontal,
                 Children =
@@ -160,7 +159,6 @@ namespace RestaurantPOS
                 CreateTableCell(col3, 50, true, isHeader)
             }
             };
-            return columnsPanel;
         }
 
         public void TriggerWindowLoaded()
@@ -170,7 +168,7 @@ namespace RestaurantPOS
 
         private Border CreateTableCell(string content, int width, bool rightAlign = false, bool isHeader = false)
         {
-            var border = new Border
+            return new Border
             {
                 BorderThickness = new Thickness(0, 0, 0, 1),
                 BorderBrush = System.Windows.Media.Brushes.Black,
@@ -186,7 +184,6 @@ namespace RestaurantPOS
                     FontWeight = isHeader ? FontWeights.Bold : FontWeights.Normal
                 }
             };
-            return border;
         }
 
         private void PrintCustomerInvoice()
@@ -226,10 +223,10 @@ namespace RestaurantPOS
             this.imageLogo.Margin = new Thickness(0);
 
             if (Properties.Settings.Default.ThermalPrinter2 != "Show Print Preview Dialog")
-                PrinterHelper.PrintGridDirectly(GridInvoice2, MainWindow.Printer2);
+                PrinterHelper.PrintGridDirectly(GridInvoiceContent, MainWindow.Printer2);
             else
             {
-                PrintPreview preview = new PrintPreview(GridInvoice2);
+                PrintPreview preview = new PrintPreview(GridInvoiceContent);
                 preview.ShowDialog();
             }
 
