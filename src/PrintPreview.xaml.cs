@@ -24,9 +24,9 @@ namespace RestaurantPOS
             this.Height = primaryScreenHeight * 0.65;
             this.Width = primaryScreenWidth * 0.65;
             innerGrid = grid;
-            this.PreviewMouseWheel += MainWindow_PreviewMouseWheel;
+            this.PreviewMouseWheel += Window_PreviewMouseWheel;
         }
-        private void MainWindow_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
+        private void Window_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {
             // Adjust this to control the zoom speed
             double zoomSpeed = 0.1;
@@ -100,7 +100,7 @@ namespace RestaurantPOS
             }
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void SavePrinter_Click(object sender, RoutedEventArgs e)
         {
             if (string.IsNullOrEmpty(cmbPrinters.Text))
             {
