@@ -59,7 +59,7 @@ namespace RestaurantPOS
         {
             if (ImageHelper.GetLogoFromDatabase(1) != null)
             {
-                imageLogo.Source = (ImageSource)ImageHelper.GetLogoFromDatabase(1); // 1 is Id in Settings table
+                imageLogo.Source = ImageHelper.GetLogoFromDatabase(1); // 1 is Id in Settings table
             }
             else
             {
@@ -78,7 +78,7 @@ namespace RestaurantPOS
             return renderTarget;
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void SaveRestaurantInfo_Click(object sender, RoutedEventArgs e)
         {
             //parse Text to double and remove percent symbol
             if (decimal.TryParse(txtTax.Text.Trim().Replace("%", ""), out MainWindow.taxValue)) // 7 in 0.07
@@ -208,7 +208,7 @@ namespace RestaurantPOS
                     POSMessageBoxOK.Show(ex.Message);
                 }
             }
-            imageLogo.Source = (ImageSource)ImageHelper.GetLogoFromDatabase(1);
+            imageLogo.Source = ImageHelper.GetLogoFromDatabase(1);
         }
 
         // Show Logo
