@@ -92,15 +92,15 @@ namespace RestaurantPOS
         }
         private void CheckUpdate_Click(object sender, RoutedEventArgs e)
         {
-            var msgAboutWindow = new MainDialog();
+            var updateDialog = new MainDialog();
             userPopup.IsOpen = false;
-            msgAboutWindow.Show();
+            updateDialog.Show();
         }
         private void Profile_Click(object sender, RoutedEventArgs e)
         {
-            var msgAboutWindow = new EmployeeProfile(HeaderBarControl.CurrentUser);
+            var profileWindow = new EmployeeProfile(HeaderBarControl.CurrentUser);
             userPopup.IsOpen = false;
-            msgAboutWindow.Show();
+            profileWindow.Show();
         }
     }
 }
