@@ -15,7 +15,7 @@ namespace RestaurantPOS
             DialogFrame.Navigate(new MainPage());
         }
 
-        private void StackPanel_MouseDown(object sender, MouseButtonEventArgs e)
+        private void DockPanel_MouseDown(object sender, MouseButtonEventArgs e)
         {
             DragMove();
         }
