@@ -68,13 +68,13 @@ public partial class Dashboard : UserControl
 
                 SQLiteCommand command = connection.CreateCommand();
                 command.CommandText = @"SELECT
-                        SUM(CASE WHEN date(CreatedAt) = date('now', 'localtime') THEN NetValue ELSE 0 END) AS TotalNet_Today,
+                        TOTAL(CASE WHEN date(CreatedAt) = date('now', 'localtime') THEN NetValue ELSE 0 END) AS TotalNet_Today,
                         COUNT(CASE WHEN date(CreatedAt) = date('now', 'localtime') THEN 1 END) AS TotalOrders_Today,
 
-                        SUM(CASE WHEN date(CreatedAt) >= date('now', 'localtime', '-6 days') THEN NetValue ELSE 0 END) AS TotalNet_Last7Days,
+                        TOTAL(CASE WHEN date(CreatedAt) >= date('now', 'localtime', '-6 days') THEN NetValue ELSE 0 END) AS TotalNet_Last7Days,
                         COUNT(CASE WHEN date(CreatedAt) >= date('now', 'localtime', '-6 days') THEN 1 END) AS TotalOrders_Last7Days,
 
-                        SUM(CASE WHEN strftime('%Y-%m', CreatedAt) = strftime('%Y-%m', 'now', 'localtime') THEN NetValue ELSE 0 END) AS TotalNet_ThisMonth,
+                        TOTAL(CASE WHEN strftime('%Y-%m', CreatedAt) = strftime('%Y-%m', 'now', 'localtime') THEN NetValue ELSE 0 END) AS TotalNet_ThisMonth,
                         COUNT(CASE WHEN strftime('%Y-%m', CreatedAt) = strftime('%Y-%m', 'now', 'localtime') THEN 1 END) AS TotalOrders_ThisMonth
                         FROM Orders WHERE IsCounted = 1;";
 
@@ -92,8 +92,9 @@ public partial class Dashboard : UserControl
                 }
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            POSMessageBoxOK.Show(ex.Message);
         }
     }
 

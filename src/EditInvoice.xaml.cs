@@ -46,6 +46,11 @@ namespace RestaurantPOS
                 string paymentType = cmbPaymentMethod.SelectedIndex == 0 ? "Cash" : cmbPaymentMethod.SelectedIndex == 1 ? "Card" : "Pay Later";
                 string paymentStatus = paymentType == "Pay Later" ? RestaurantPOS.Resources.Strings.StrUnpaid : RestaurantPOS.Resources.Strings.StrPaid;
 
+                // The stock is taken first: an order whose stock could not be taken is not completed
+                if (Status == RestaurantPOS.Resources.Strings.StrIncomplete && !DestockItems())
+                {
+                    return;
+                }
                 string dbPath = MainWindow.DatabaseFile;
                 using (var conn = new SQLiteConnection("Data Source=" + dbPath + ";Version=3;"))
                 {
@@ -62,10 +67,6 @@ namespace RestaurantPOS
                     cmd.Parameters.AddWithValue("@orderId", Id);
                     cmd.ExecuteNonQuery();
                 }
-                if (Status == RestaurantPOS.Resources.Strings.StrIncomplete)
-                {
-                    DestockItems();
-                }
                 this.reportControl.RefreshInvoices();
                 this.Close();
             }
@@ -75,7 +76,7 @@ namespace RestaurantPOS
             }
         }
 
-        private void DestockItems()
+        private bool DestockItems()
         {
             string dbPath = MainWindow.DatabaseFile;
             using (var conn = new SQLiteConnection("Data Source=" + dbPath + ";Version=3;"))
@@ -95,14 +96,15 @@ namespace RestaurantPOS
                             }
                         }
                         transaction.Commit();  // Commit the transaction if successful
+                        return true;
                     }
                     catch (Exception ex)
                     {
                         transaction.Rollback();  // Rollback if there's an error
                         POSMessageBoxOK.Show(RestaurantPOS.Resources.Strings.MsgTransactionRolledBackDueError + ": " + ex.Message);
+                        return false;
                     }
                 }
-                conn.Close();
             }
         }
     }

@@ -13,41 +13,34 @@ namespace RestaurantPOS
     {
         public static decimal CalculateTotalTax(int InvoiceId, decimal discount)
         {
-            try
-            {
-                string databasePath = MainWindow.DatabaseFile;
-                string connectionString = $"Data Source={databasePath};Version=3;";
-                decimal totalTax = 0;
+            string databasePath = MainWindow.DatabaseFile;
+            string connectionString = $"Data Source={databasePath};Version=3;";
+            decimal totalTax = 0;
 
-                // Use a parameterized query to prevent SQL injection
-                using (SQLiteConnection conn = new SQLiteConnection(connectionString))
+            // Use a parameterized query to prevent SQL injection
+            using (SQLiteConnection conn = new SQLiteConnection(connectionString))
+            {
+                conn.Open();
+                using (var command = new SQLiteCommand(@"SELECT 
+                                    OrderId,
+                                    SUM(((Quantity * UnitPrice) - (Quantity * UnitPrice * @discount / 100)) * UnitTax / 100) AS TotalTax
+                                FROM OrderItems
+                                WHERE OrderId = @invoiceId
+                                GROUP BY OrderId;", conn))
                 {
-                    conn.Open();
-                    using (var command = new SQLiteCommand(@"SELECT 
-                                        OrderId,
-                                        SUM(((Quantity * UnitPrice) - (Quantity * UnitPrice * @discount / 100)) * UnitTax / 100) AS TotalTax
-                                    FROM OrderItems
-                                    WHERE OrderId = @invoiceId
-                                    GROUP BY OrderId;", conn))
+                    command.Parameters.AddWithValue("@discount", discount);
+                    command.Parameters.AddWithValue("@invoiceId", InvoiceId);
+                    using (var reader = command.ExecuteReader())
                     {
-                        command.Parameters.AddWithValue("@discount", discount);
-                        command.Parameters.AddWithValue("@invoiceId", InvoiceId);
-                        using (var reader = command.ExecuteReader())
+                        while (reader.Read())
                         {
-                            while (reader.Read())
-                            {
-                                totalTax += Convert.ToDecimal(reader["TotalTax"]);
-                            }
+                            totalTax += Convert.ToDecimal(reader["TotalTax"]);
                         }
                     }
                 }
+            }
 
-                return totalTax;
-            }
-            catch (Exception)
-            {
-                return 0m;
-            }
+            return totalTax;
         }
         public static decimal CalculateTotalTax(IEnumerable<OrderItem> items, decimal discount)
         {

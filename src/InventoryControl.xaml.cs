@@ -130,9 +130,9 @@ namespace RestaurantPOS
                 // Revert the cursor to its default appearance
                 Mouse.OverrideCursor = null;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                POSMessageBoxOK.Show("Inventory: Please update the database structure from the login screen.");
+                POSMessageBoxOK.Show(ex.Message + "\nInventory: Please update the database structure from the login screen.");
                 Mouse.OverrideCursor = null;
             }
         }
@@ -144,19 +144,21 @@ namespace RestaurantPOS
                 ? Visibility.Visible
                 : Visibility.Collapsed;
 
-            // Subscribe to LoadingRow event for DataGrid to customize the row color based on stock status
-            inventoryDataGrid.LoadingRow += (s, e) =>
-            {
-                var menuItem = e.Row.Item as MenuItem;
-                if (menuItem != null && menuItem.Stock < 5)
-                {
-                    e.Row.Background = Brushes.LightPink; // Set to a soft pink
-                }
-
-            };
+            // Subscribe to LoadingRow event for DataGrid to customize the row color based on stock status, once
+            inventoryDataGrid.LoadingRow -= InventoryDataGrid_LoadingRow;
+            inventoryDataGrid.LoadingRow += InventoryDataGrid_LoadingRow;
 
             // Bind the loaded items to the DataGrid
             inventoryDataGrid.ItemsSource = inventoryItems;
+        }
+
+        private void InventoryDataGrid_LoadingRow(object sender, DataGridRowEventArgs e)
+        {
+            var menuItem = e.Row.Item as MenuItem;
+            if (menuItem != null && menuItem.Stock < 5)
+            {
+                e.Row.Background = Brushes.LightPink; // Set to a soft pink
+            }
         }
 
         // Method to update inventory in database
@@ -423,10 +425,8 @@ namespace RestaurantPOS
         {
             if (e.Key == Key.Return)
             {
-                UpdateItem(sender, e);
+                UpdateItem(sender, e); // signals the change itself when an item was updated
                 txtUpdateItems.Text = "";
-                // Invoke the event to signal that an item has been changed
-                ItemChanged?.Invoke(this, EventArgs.Empty); // < --- Event fires here!
             }
         }
 

@@ -86,11 +86,12 @@ namespace RestaurantPOS
         {
             try
             {
-                LocalPrintServer printServer = new LocalPrintServer();
-                var queues = printServer.GetPrintQueues(new EnumeratedPrintQueueTypes[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections });
+                using LocalPrintServer printServer = new LocalPrintServer();
+                using var queues = printServer.GetPrintQueues(new EnumeratedPrintQueueTypes[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections });
                 foreach (var item in queues)
                 {
                     cmbPrinters.Items.Add(item.Name);
+                    item.Dispose();
                 }
             }
             catch(Exception ex)

@@ -103,7 +103,7 @@ namespace RestaurantPOS
                     }
                 }
 
-                command.CommandText = "SELECT OrderId, MenuItemName, Quantity, UnitPrice, Note from OrderItems WHERE OrderId = @id;";
+                command.CommandText = "SELECT OrderId, MenuItemName, Quantity, UnitPrice, UnitTax, Note from OrderItems WHERE OrderId = @id;";
 
                 using (SQLiteDataReader itemReader = command.ExecuteReader())
                 {
@@ -117,6 +117,7 @@ namespace RestaurantPOS
                             Item = itemReader["MenuItemName"].ToString(),
                             Quantity = Convert.ToInt32(itemReader["Quantity"]),
                             UnitPrice = Convert.ToDecimal(itemReader["UnitPrice"]),
+                            UnitTax = Convert.ToDecimal(itemReader["UnitTax"]),
                             Note = itemReader["Note"].ToString()
                         });
                     }

@@ -94,15 +94,17 @@ namespace RestaurantPOS
             cmbPrinter1.Items.Add("Show Print Preview Dialog");
             cmbPrinter2.Items.Add("Show Print Preview Dialog");
 
-            LocalPrintServer printServer = new LocalPrintServer();
-            foreach (PrintQueue printer in printServer.GetPrintQueues(new[]
+            using LocalPrintServer printServer = new LocalPrintServer();
+            using var printers = printServer.GetPrintQueues(new[]
             {
                 EnumeratedPrintQueueTypes.Local,
                 EnumeratedPrintQueueTypes.Connections
-            }))
+            });
+            foreach (PrintQueue printer in printers)
             {
                 cmbPrinter1.Items.Add(printer.Name);
                 cmbPrinter2.Items.Add(printer.Name);
+                printer.Dispose();
             }
 
             if (!string.IsNullOrEmpty(Properties.Settings.Default.ThermalPrinter1))

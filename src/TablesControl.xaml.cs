@@ -128,7 +128,6 @@ namespace RestaurantPOS
                     {
                         tableItem.Hyperlink_PayNow.Height = 0;
                         tableItem.Hyperlink_EditTable.Visibility = Visibility.Collapsed;
-                        tableItem.SnackbarMessage += (s) => ShowSnackbar(s, 3000);
                     }
                     tableItem.BookTable += bookTable;
                     tableItem.ReleaseTable += ReleaseTable;
@@ -308,9 +307,9 @@ namespace RestaurantPOS
             _snackbarTimer.Tick += (s, e) =>
             {
                 _snackbarTimer.Stop();
-                Snackbar.BeginAnimation(UIElement.OpacityProperty,
-                    new DoubleAnimation(1, 0, TimeSpan.FromMilliseconds(200)));
-                Snackbar.Visibility = Visibility.Collapsed;
+                var fadeOut = new DoubleAnimation(1, 0, TimeSpan.FromMilliseconds(200));
+                fadeOut.Completed += (_, _) => Snackbar.Visibility = Visibility.Collapsed;
+                Snackbar.BeginAnimation(UIElement.OpacityProperty, fadeOut);
             };
             _snackbarTimer.Start();
         }

@@ -117,7 +117,7 @@ namespace RestaurantPOS
             LoadMenuItems();
         }
 
-        private void AddMenuItem(string name, string category, decimal price, int stock, decimal tax)
+        private bool AddMenuItem(string name, string category, decimal price, int stock, decimal tax)
         {
             string databaseFile = MainWindow.DatabaseFile;
             using (var conn = new System.Data.SQLite.SQLiteConnection("Data Source=" + databaseFile + ";Version=3;"))
@@ -134,7 +134,7 @@ namespace RestaurantPOS
                 if (exists == 1)
                 {
                     POSMessageBoxOK.Show("Item: '" + name + "' already exists!");
-                    return;
+                    return false;
                 }
 
                 // If not exists, insert new item
@@ -149,6 +149,7 @@ namespace RestaurantPOS
 
                 LoadMenuItems();
             }
+            return true;
         }
 
         private async void ConfirmEdit_Click(object sender, RoutedEventArgs e)
@@ -268,7 +269,8 @@ namespace RestaurantPOS
             {
                 if (!string.IsNullOrWhiteSpace(txtItemName.Text))
                 {
-                    AddMenuItem(txtItemName.Text, txtCategory.Text, price, stock, tax);
+                    if (!AddMenuItem(txtItemName.Text, txtCategory.Text, price, stock, tax))
+                        return;
                     ItemChanged?.Invoke(this, EventArgs.Empty);
                     // Clear textboxes after add
                     txtItemName.Clear();

@@ -270,7 +270,7 @@ namespace RestaurantPOS
                                   FROM OrderItems 
                                   WHERE date(CreatedAt) BETWEEN @startDate AND @endDate AND IsCounted = 1;";
 
-                    var totalsReader = cmd.ExecuteReader();
+                    using var totalsReader = cmd.ExecuteReader();
                     if (totalsReader.Read())
                     {
                         int orderCount = (totalsReader["TotalOrders"] != DBNull.Value) ? Convert.ToInt32(totalsReader["TotalOrders"]) : 0;

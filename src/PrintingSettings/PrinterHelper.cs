@@ -14,9 +14,11 @@ namespace RestaurantPOS
 
     
                 System.Windows.Controls.PrintDialog printDialog = new System.Windows.Controls.PrintDialog();
+                using PrintServer printServer = new PrintServer();
+                using PrintQueue printQueue = string.IsNullOrEmpty(printerName) ? null : new PrintQueue(printServer, printerName);
                 if (!string.IsNullOrEmpty(printerName))
                 {
-                    printDialog.PrintQueue = new PrintQueue(new PrintServer(), printerName); 
+                    printDialog.PrintQueue = printQueue; 
 
                 }
 

@@ -79,10 +79,10 @@ public class HelperClassTests : DatabaseTest, IDisposable
     }
 
     [Fact]
-    public void A_database_that_cannot_be_read_gives_no_tax()
+    public void A_database_that_cannot_be_read_is_reported_and_not_taken_for_no_tax()
     {
         File.WriteAllText(_path, "not a database");
 
-        Assert.Equal(0m, HelperClass.CalculateTotalTax(7, 10m));
+        Assert.Throws<SQLiteException>(() => HelperClass.CalculateTotalTax(7, 10m));
     }
 }

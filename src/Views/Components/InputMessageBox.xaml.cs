@@ -72,15 +72,15 @@ namespace RestaurantPOS
                     return;
                 }
                 ResultNumber = tableNo;
-                UpdateTableNumber(Id, ResultNumber);
-                CloseRequested?.Invoke(true); 
+                if (UpdateTableNumber(Id, ResultNumber))
+                    CloseRequested?.Invoke(true); 
             }
             else
             {
                 ShowError(RestaurantPOS.Resources.Strings.MsgEnterValidNumber);
             }
         }
-        private void UpdateTableNumber(int id, int tableNo)
+        private bool UpdateTableNumber(int id, int tableNo)
         {
             try
             {
@@ -89,15 +89,17 @@ namespace RestaurantPOS
                 using (SQLiteConnection conn = new SQLiteConnection(connectionString))
                 {
                     conn.Open();
-                    SQLiteCommand command = new SQLiteCommand("UPDATE Orders SET TableNumber = @tableNo WHERE Id = @id;", conn);
+                    using SQLiteCommand command = new SQLiteCommand("UPDATE Orders SET TableNumber = @tableNo WHERE Id = @id;", conn);
                     command.Parameters.AddWithValue("@id", id);
                     command.Parameters.AddWithValue("@tableNo", tableNo);
                     command.ExecuteNonQuery();
                 }
+                return true;
             }
             catch (Exception ex)
             {
                 POSMessageBoxOK.Show(ex.Message);
+                return false;
             }
         }
         private bool RecordExists(int checkTableNo)
