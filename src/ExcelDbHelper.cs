@@ -47,8 +47,9 @@ namespace RestaurantPOS
                 }
                 return true;
             }
-            catch
+            catch (Exception ex)
             {
+                POSMessageBoxOK.Show(ex.Message);
                 return false;
             }
         }
@@ -59,7 +60,7 @@ namespace RestaurantPOS
             {
                 var openFileDialog = new OpenFileDialog
                 {
-                    Filter = "Excel Files|*.xlsx;*.xls"
+                    Filter = "Excel Files|*.xlsx"
                 };
                 if (openFileDialog.ShowDialog() != true)
                     return false;
@@ -98,8 +99,9 @@ namespace RestaurantPOS
                 }
                 return true;
             }
-            catch
+            catch (Exception ex)
             {
+                POSMessageBoxOK.Show(ex.Message);
                 return false;
             }
         }

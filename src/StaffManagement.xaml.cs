@@ -115,9 +115,13 @@ namespace RestaurantPOS
                     LoadStaffData();
                 }
             }
-            catch (Exception)
+            catch (SQLiteException ex) when (ex.ResultCode == SQLiteErrorCode.Constraint)
             {
 				POSMessageBoxOK.Show(RestaurantPOS.Resources.Strings.StrAllFieldsAreRequired);
+            }
+            catch (Exception ex)
+            {
+				POSMessageBoxOK.Show(ex.Message);
             }
         }
 

@@ -161,7 +161,7 @@ namespace RestaurantPOS.ResetPassword
                 using (SQLiteConnection conn = new SQLiteConnection($"Data Source={MainWindow.DatabaseFile};Version=3;"))
                 {
                     conn.Open();
-                    SQLiteCommand command = new SQLiteCommand("UPDATE Users SET Password = @password WHERE Username = @username", conn);
+                    using SQLiteCommand command = new SQLiteCommand("UPDATE Users SET Password = @password WHERE Username = @username", conn);
                     command.Parameters.AddWithValue("@password", RestaurantPOS.Services.DatabaseService.HashPassword(newPasswordBox.Password));
                     command.Parameters.AddWithValue("@username", verifiedUsername);
                     command.ExecuteNonQuery();
@@ -180,7 +180,7 @@ namespace RestaurantPOS.ResetPassword
             using (SQLiteConnection conn = new SQLiteConnection($"Data Source={MainWindow.DatabaseFile};Version=3;"))
             {
                 conn.Open();
-                SQLiteCommand command = new SQLiteCommand("SELECT Email FROM Users WHERE Username = @username", conn);
+                using SQLiteCommand command = new SQLiteCommand("SELECT Email FROM Users WHERE Username = @username", conn);
                 command.Parameters.AddWithValue("@username", username);
                 return command.ExecuteScalar() as string;
             }

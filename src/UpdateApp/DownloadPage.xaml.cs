@@ -40,8 +40,8 @@ namespace RestaurantPOS.UpdateApp
                     if (!Directory.Exists(temp_path))
                     {
                         Directory.CreateDirectory(temp_path);
-                        path = temp_path;
                     }
+                    path = temp_path;
                 }
                 StartDownloadint();
             }
@@ -74,6 +74,9 @@ namespace RestaurantPOS.UpdateApp
         {
             try
             {
+                // Without a content length the share received is unknown
+                if (e.TotalBytesToReceive <= 0)
+                    return;
                 double bytesIn = double.Parse(e.BytesReceived.ToString());
                 double totalBytes = double.Parse(e.TotalBytesToReceive.ToString());
                 double persentage = bytesIn / totalBytes * 100;
@@ -89,6 +92,12 @@ namespace RestaurantPOS.UpdateApp
         {
             try
             {
+                // A failed or cancelled download leaves no installer to start
+                if (e.Error != null)
+                {
+                    NavigationService?.Navigate(new MessagePage(e.Error.Message, "Ok"));
+                    return;
+                }
                 Process.Start(path + "RestaurantPOS.exe");
                 Environment.Exit(1);
             }

@@ -141,7 +141,7 @@ namespace RestaurantPOS
             // 2. If user already has a path, use that as initial
             if (!string.IsNullOrEmpty(txtDbPath.Text) && File.Exists(txtDbPath.Text))
             {
-                defaultPath = txtDbPath.Text; // current db path
+                defaultPath = txtDbPath.Text; // current db path, whose folder the dialog opens in
             }
 
             // 3. Show dialog
@@ -149,7 +149,7 @@ namespace RestaurantPOS
             {
                 Filter = "SQLite Database Files (*.db)|*.db|All files (*.*)|*.*",
                 Title = "Select SQLite Database File",
-                InitialDirectory = Directory.Exists(defaultPath) ? defaultPath : Environment.GetFolderPath(Environment.SpecialFolder.Personal)
+                InitialDirectory = Directory.Exists(Path.GetDirectoryName(defaultPath)) ? Path.GetDirectoryName(defaultPath) : Environment.GetFolderPath(Environment.SpecialFolder.Personal)
             };
 
             if (fileDialog.ShowDialog() == true)
@@ -394,7 +394,7 @@ namespace RestaurantPOS
         private void ExportOrdersExcel_Click(object sender, RoutedEventArgs e)
         {
             bool success = ExcelDbHelper.ExportTableToExcel("Orders");
-            success = ExcelDbHelper.ExportTableToExcel("OrderItems");
+            success &= ExcelDbHelper.ExportTableToExcel("OrderItems");
             ShowMessage(success, "Export");
         }
         private void ShowMessage(bool success, string operation)
