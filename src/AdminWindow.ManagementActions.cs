@@ -83,7 +83,7 @@ public partial class AdminWindow
         try
         {
             using LocalPrintServer server = new();
-            PrintQueue queue = server.GetPrintQueue(printer.WindowsPrinterName);
+            using PrintQueue queue = server.GetPrintQueue(printer.WindowsPrinterName);
 
             PrintDialog dialog = new();
             dialog.PrintQueue = queue;

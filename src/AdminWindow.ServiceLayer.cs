@@ -240,6 +240,8 @@ public partial class AdminWindow : Window
         {
             _posUserService.Create(name, pin);
             userId = FindNewestPosUserIdByName(name);
+            if (PosUserActiveCheck.IsChecked != true)
+                _posUserService.Deactivate(userId);
         }
         else
         {
@@ -538,6 +540,10 @@ public partial class AdminWindow : Window
         var date = TerminationDatePicker.SelectedDate ?? DateTime.Today;
         var service = _employeeService;
         var finiquito = service.FiniquitoPreview(employee, date);
+        TerminationWeeklyPayText.Text = $"{employee.GrossWeeklyPay:N0}";
+        TerminationVacationUsedText.Text = $"{employee.UsedVacationDays:N1} {_language.T("VacationDaysUnit")}";
+        TerminationFiniquitoText.Text = $"{finiquito.FiniquitoTotal:N0}";
+        TerminationPendingWageText.Text = $"{finiquito.PendingWagePay:N0}";
         TerminationGrandTotalText.Text = $"{finiquito.GrandTotal:N0}";
     }
 

@@ -424,6 +424,8 @@ public partial class AdminWindow : Window
         }
 
         int nextNumber = Tables.Count == 0 ? 1 : Tables.Count + 1;
+        while (Tables.Any(x => x.TableNumber == $"MESA {nextNumber}"))
+            nextNumber++;
         string shapeType = (TableShapeCombo.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "RECTANGLE";
         bool isCircle = shapeType == "CIRCLE";
 

@@ -13,7 +13,7 @@ namespace RestaurantPOS;
 public partial class VacationPlanWindow : Window
 {
     private readonly EmployeeConfig _employee;
-    private readonly DateTime? _originalDate;
+    private DateTime? _originalDate;
     private readonly bool _futureOnly;
     private readonly bool _usedOnly;
     private readonly int? _maxSelectableDays;
@@ -152,6 +152,7 @@ public partial class VacationPlanWindow : Window
                 DatabaseService.UpdateVacationDate(_employee.Id, _originalDate.Value, date);
                 if (!DatabaseService.VacationDateExists(_employee.Id, date))
                     throw new InvalidOperationException("수정 후 DB에서 휴가 날짜를 확인할 수 없습니다.");
+                _originalDate = date; // a further save in this window moves the date saved now
                 SelectedVacationDate = date;
                 SelectedVacationDates = new[] { date };
                 SavedToDatabase = true;

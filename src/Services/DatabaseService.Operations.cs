@@ -290,7 +290,10 @@ ON CONFLICT(TableNumber) DO UPDATE SET
                     if (string.IsNullOrWhiteSpace(snapshot.TableNumber)) snapshot.TableNumber = reader.GetString(1);
                     results.Add(snapshot);
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.TraceWarning($"Open order of table {reader[1]} could not be read: {ex.Message}");
+                }
             }
             return results;
         }

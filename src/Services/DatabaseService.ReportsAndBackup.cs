@@ -323,7 +323,8 @@ VALUES($paymentId, $name, $category, $quantity, $unitPrice, $lineTotal);";
 
             using var source = new SqliteConnection(ConnectionString);
             source.Open();
-            using var target = new SqliteConnection("Data Source=" + destination);
+            // Not pooled: a pooled connection would keep the backup file open after this backup
+            using var target = new SqliteConnection("Data Source=" + destination + ";Pooling=False");
             target.Open();
             source.BackupDatabase(target);
 

@@ -16,6 +16,7 @@ public static partial class DatabaseService
     {
         bool ownConnection = existingConnection == null;
         var connection = existingConnection ?? new SqliteConnection(ConnectionString);
+        using var ownedConnection = ownConnection ? connection : null;
         if (ownConnection)
             connection.Open();
 
@@ -29,9 +30,6 @@ ON CONFLICT(Key) DO UPDATE SET Value=excluded.Value;";
         command.Parameters.AddWithValue("$value", value ?? string.Empty);
 
         command.ExecuteNonQuery();
-
-        if (ownConnection)
-            connection.Dispose();
     }
     public static bool ValidateAdmin(string id, string password)
     {

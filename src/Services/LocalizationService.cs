@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -30,10 +31,13 @@ namespace RestaurantPOS.Services
             if (map.TryGetValue(core, out var direct)) return text.Replace(core, direct);
             foreach (var kv in map.OrderByDescending(x => x.Key.Length))
             {
-                if (core.Contains(kv.Key, StringComparison.OrdinalIgnoreCase))
+                // A one-syllable key (day, month ...) is a word only where no other syllable touches it
+                if (kv.Key.Length == 1)
+                    core = Regex.Replace(core, $@"(?<!\p{{IsHangulSyllables}}){Regex.Escape(kv.Key)}(?!\p{{IsHangulSyllables}})", kv.Value);
+                else if (core.Contains(kv.Key, StringComparison.OrdinalIgnoreCase))
                     core = core.Replace(kv.Key, kv.Value, StringComparison.OrdinalIgnoreCase);
             }
-            return core;
+            return text.Replace(text.Trim(), core);
         }
 
         public static void ApplyAdmin(DependencyObject root) => Apply(root, AdminText);

@@ -22,6 +22,20 @@ public class BackupTests : DatabaseTest
     }
 
     [Fact]
+    public void A_second_backup_to_the_same_file_replaces_the_first()
+    {
+        DatabaseService.SetSetting("BusinessNote", "first");
+        DatabaseService.BackupDatabase(BackupFile);
+        DatabaseService.SetSetting("BusinessNote", "second");
+        DatabaseService.BackupDatabase(BackupFile);
+        DatabaseService.SetSetting("BusinessNote", "after");
+
+        DatabaseService.RestoreDatabase(BackupFile);
+
+        Assert.Equal("second", DatabaseService.GetSetting("BusinessNote"));
+    }
+
+    [Fact]
     public void Backup_and_restore_refuse_what_they_cannot_use_and_keep_the_current_data()
     {
         DatabaseService.SetSetting("BusinessNote", "current");

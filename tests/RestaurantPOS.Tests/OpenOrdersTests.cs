@@ -56,14 +56,20 @@ public class OpenOrdersTests : DatabaseTest
     }
 
     [Fact]
-    public void Unreadable_rows_are_skipped_and_missing_table_fields_are_taken_from_the_row()
+    public void Unreadable_rows_are_skipped_with_a_warning_and_missing_table_fields_are_taken_from_the_row()
     {
         DatabaseService.SaveOpenOrder(Table());
         TestDatabase.Execute(@"INSERT INTO OpenOrders(TableNumber, TableId, JsonData, UpdatedAt) VALUES
 ('8', 8, '{}', ''), ('9', 9, '{not json', '');");
+        var warnings = new StringWriter();
+        var listener = new System.Diagnostics.TextWriterTraceListener(warnings);
+        System.Diagnostics.Trace.Listeners.Add(listener);
 
         var snapshots = DatabaseService.LoadOpenOrders();
 
+        System.Diagnostics.Trace.Listeners.Remove(listener);
+        listener.Flush();
         Assert.Equal(new[] { (4L, "4"), (8L, "8") }, snapshots.Select(s => (s.TableId, s.TableNumber)));
+        Assert.Contains("Open order of table 9 could not be read", warnings.ToString());
     }
 }
