@@ -11,28 +11,16 @@ public class BackupTests : DatabaseTest
     [Fact]
     public void A_backup_restored_brings_back_its_data_and_keeps_a_copy_of_what_it_replaced()
     {
-        DatabaseService.SetSetting("BusinessNote", "before");
+        DatabaseService.SetSetting("BusinessNote", "earlier");
         DatabaseService.BackupDatabase(BackupFile);
+        DatabaseService.SetSetting("BusinessNote", "before");
+        DatabaseService.BackupDatabase(BackupFile); // a second backup to the same file replaces the first
         DatabaseService.SetSetting("BusinessNote", "after");
 
         DatabaseService.RestoreDatabase(BackupFile);
 
         Assert.Equal("before", DatabaseService.GetSetting("BusinessNote"));
         Assert.True(File.Exists(Path.Combine(DatabaseService.DatabaseDirectory, "restaurantpos_before_restore.db")));
-    }
-
-    [Fact]
-    public void A_second_backup_to_the_same_file_replaces_the_first()
-    {
-        DatabaseService.SetSetting("BusinessNote", "first");
-        DatabaseService.BackupDatabase(BackupFile);
-        DatabaseService.SetSetting("BusinessNote", "second");
-        DatabaseService.BackupDatabase(BackupFile);
-        DatabaseService.SetSetting("BusinessNote", "after");
-
-        DatabaseService.RestoreDatabase(BackupFile);
-
-        Assert.Equal("second", DatabaseService.GetSetting("BusinessNote"));
     }
 
     [Fact]
